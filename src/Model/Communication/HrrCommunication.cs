@@ -1,0 +1,82 @@
+using System.IO.Ports;
+
+namespace HRR.Model.Communication
+{
+    /// <summary>
+    /// Protocol settings for the device: 7 data bits, even parity, 115200 baud, and a 200 ms
+    /// timeout.
+    /// </summary>
+    public class HrrCommunication : SerialCommunication
+    {
+        private const string DeviceId = "65";
+        private const string ErrorFunctionCode = "8";
+        private const string ChecksumError = "CRC Error   ";
+        private const string RequestError = "Erroneous Request   ";
+
+        private const int BaudRate = 115200;
+        private const int ChecksumLength = 2;
+        private const int RelevantStartIndex = 1;
+        private const int WrappedCutOffLength = 3;
+        private const int ChecksumStartIndexCutOffLength = 2;
+        private const int NumberOfDataBits = 7;
+        private const int Timeout = 200;
+
+        public HrrCommunication(CustomSerialPort serialPort) : base(serialPort) { }
+
+        protected override bool ReceivedChecksumIsCorrect(string wrappedMessage)
+        {
+            return ExtractChecksum(wrappedMessage).Equals(ChecksumCalculator.CalculateChecksum(ExtractChecksumRelevantContent(wrappedMessage)));
+        }
+
+        protected override void SetupPort()
+        {
+                SerialPort.DataBits = NumberOfDataBits;
+                SerialPort.StopBits = StopBits.One;
+                SerialPort.Parity = Parity.Even;
+                SerialPort.Handshake = Handshake.None;
+                SerialPort.NewLine = "\r\n";
+                SerialPort.ReadTimeout = Timeout;
+                SerialPort.WriteTimeout = Timeout;
+                SerialPort.BaudRate = BaudRate;
+
+            if (!SerialPort.IsOpen)
+            {
+                SerialPort.Open();
+            }
+        }
+
+        private string ExtractChecksum(string wrappedMessage)
+        {
+            return wrappedMessage.Substring(wrappedMessage.Length - ChecksumLength, ChecksumLength);
+        }
+
+        private string ExtractChecksumRelevantContent(string wrappedMessage)
+        {
+            // This skips the leading ':' and drops the 2 checksum characters, plus one more
+            // character.
+            return wrappedMessage.Substring(RelevantStartIndex, wrappedMessage.Length - WrappedCutOffLength);
+        }
+
+        protected override string EvaluateResponse(string response)
+        {
+            if (response.Contains(ErroneousResponse)) return response;
+            if (!response.StartsWith(@":" + DeviceId))
+            {
+                return ErroneousResponse + "    Wrong Start" + "    Message:    " + response;
+            }
+
+            // An "8" right after the device id marks an error reply, and its checksum is not
+            // checked.
+            if (response.StartsWith(@":" + DeviceId + ErrorFunctionCode))
+            {
+                return ErroneousResponse + " " + RequestError + "    Message:    " + response;
+            }
+
+            if (!ReceivedChecksumIsCorrect(response))
+            {
+                return ErroneousResponse + ChecksumError;
+            }
+            return response;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using static HRR.Model.Chiller.HrrConstants;
+
+namespace HRR.ViewModel
+{
+    class DiagramAirViewModel : ViewModel
+    {
+        public DiagramAirViewModel(string name, MainWindowViewModel shell) : base(name, shell)
+        {
+            
+        }
+
+        /// <summary>
+        /// Gives the valve state as the text "open" or "closed" for the air diagram.
+        /// </summary>
+        public string DiValveStatus
+        {
+            get
+            {
+                return Shell.Chiller.OperationStatus.DiValve ? "open" : "closed";
+            }
+        }
+    }
+}

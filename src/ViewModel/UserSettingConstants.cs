@@ -1,0 +1,182 @@
+using static HRR.Model.Chiller.SettingConstants;
+
+namespace HRR.ViewModel
+{
+    /// <summary>
+    /// Maps each front-panel user setting to the chiller Setting whose value string holds it, so
+    /// one Setting can feed several user settings.
+    /// </summary>
+    public static class UserSettingConstants
+    {
+        // Dictionary entries with Section - Setting[] Properties
+        // The Setting[] Properties are of type Setting and hold a definition of the SettingData and Value Indices
+        // These are processed to extract the current Setting string from the shell chiller
+        // The SettingString is then disassembled and displayed in the same way that it would be displayed on the Front Panel
+
+        public enum UserSettingType
+        {
+            /// <summary>
+            /// The order of these names matters: UserSettings builds its dictionary from
+            /// Enum.GetNames, and the integer value of an entry is used elsewhere as an index into
+            /// ProcessedSettings.
+            /// </summary>
+            TempSp,
+            KeyLock,
+            SimpleSetting,
+            PumpOutput,
+            TemperatureControl,
+            KeyBuzzer,
+            AlarmBuzzer,
+            OffsetMd,
+            Offset,
+            DiType,
+            DiSp,
+            DiHys,
+            TempHBand,
+            TempLBand,
+            TBTm,
+            TBStrTm,
+            TBOutTm,
+            TOTempHi,
+            TOTempLo,
+            TOSetMethod,
+            TOStrTm,
+            TOOutTm,
+            MentFilterTm,
+            MentDiTm,
+            AlarmBehaviour9,
+            AlmHiPrs,
+            AlmHiPrsTm,
+            AlarmBehaviour10,
+            AlmLoFlow,
+            AlmLoFlowTm,
+            AlmDiHiusmHi,
+            AlarmBehaviour12,
+            AlarmBehaviour13,
+            AlarmState13,
+            AlarmBehaviour14,
+            AlarmState14,
+            AlarmBehaviour15,
+            AlarmBehaviour17,
+            AlarmState15,
+            AlarmBehaviour11,
+            AlmExTempHi,
+            AlmExTempLo,
+            AlarmBehaviour4,
+            DI1DelayTm,
+            DI1AlmTm,
+            DI2DelayTm,
+            DI2AlmTm,
+            AlarmBehaviour25,
+            AlarmBehaviour26,
+            AlarmBehaviour29,
+            AlmCommTm,
+            AlmPumpTm,
+            AlmPumpTemp,
+            AlarmBehaviour28,
+            RTUMode,
+            SerialProtocol,
+            TerminatingResistor,
+            CommSAdr,
+            CommunicationSpeed,
+            DI1Sel,
+            DI1Type,
+            DI1Operation,
+            DI2Sel,
+            DI2Type,
+            DI2Operation,
+            DO1Sel,
+            DO1Operation,
+            DO1Alarm,
+            DO1Maintenance,
+            DO2Sel,
+            DO2Operation,
+            DO2Alarm,
+            DO2Maintenance,
+            DO3Sel,
+            DO3Operation,
+            DO3Alarm,
+            DO3Maintenance,
+            DO1MaintenanceIsEnabled,
+            DO1AlarmIsEnabled,
+            DO2MaintenanceIsEnabled,
+            DO2AlarmIsEnabled,
+            DO3MaintenanceIsEnabled,
+            DO3AlarmIsEnabled,
+            Alarm25IsEnabled,
+            Alarm26IsEnabled
+        }
+
+        /// <summary>
+        /// Not every UserSettingType has an entry, for example the AlarmBehaviour and IsEnabled
+        /// values, so lookups here need TryGetValue or a prior ContainsKey check.
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<UserSettingType, Setting> SettingsMap = new System.Collections.Generic.Dictionary<UserSettingType, Setting>
+        {
+            [UserSettingType.TempSp] =  Setting.TempSp,
+            [UserSettingType.PumpOutput] =  Setting.PumpOutput,
+            [UserSettingType.TemperatureControl] =  Setting.TemperatureControl,
+            [UserSettingType.KeyLock] =  Setting.IntDt,
+            [UserSettingType.SimpleSetting] =  Setting.IntDt,
+            [UserSettingType.KeyBuzzer] =  Setting.IntDt,
+            [UserSettingType.AlarmBuzzer] =  Setting.IntDt,
+            [UserSettingType.OffsetMd] =  Setting.OffsetMd,
+            [UserSettingType.Offset] =  Setting.Offset,
+            [UserSettingType.DiType] =  Setting.DiType,
+            [UserSettingType.DiSp] =  Setting.DiSp,
+            [UserSettingType.DiHys] =  Setting.DiHys,
+            [UserSettingType.TempHBand] =  Setting.TempHBand,
+            [UserSettingType.TempLBand] =  Setting.TempLBand,
+            [UserSettingType.TBTm] =  Setting.TBTm,
+            [UserSettingType.TBStrTm] =  Setting.TBStrTm,
+            [UserSettingType.TBOutTm] =  Setting.TBOutTm,
+            [UserSettingType.TOTempHi] =  Setting.TOTempHi,
+            [UserSettingType.TOTempLo] =  Setting.TOTempLo,
+            [UserSettingType.TOSetMethod] =  Setting.TOSet,
+            [UserSettingType.TOStrTm] =  Setting.TOStrTm,
+            [UserSettingType.TOOutTm] =  Setting.TOOutTm,
+            [UserSettingType.MentFilterTm] =  Setting.MentFilterTm,
+            [UserSettingType.MentDiTm] =  Setting.MentDiTm,
+            [UserSettingType.AlmHiPrs] =  Setting.AlmHiPrs,
+            [UserSettingType.AlmHiPrsTm] =  Setting.AlmHiPrsTm,
+            [UserSettingType.AlmLoFlow] =  Setting.AlmLoFlow,
+            [UserSettingType.AlmLoFlowTm] =  Setting.AlmLoFlowTm,
+            [UserSettingType.AlmDiHiusmHi] =  Setting.AlmDiHiusmHi,
+            [UserSettingType.AlarmState13] =  Setting.TOSet,
+            [UserSettingType.AlarmState14] =  Setting.TOSet,
+            [UserSettingType.AlarmState15] =  Setting.TOSet,
+            [UserSettingType.AlmExTempHi] =  Setting.AlmExTempHi,
+            [UserSettingType.AlmExTempLo] =  Setting.AlmExTempLo,
+            [UserSettingType.DI1DelayTm] =  Setting.DI1DelayTm,
+            [UserSettingType.DI1AlmTm] =  Setting.DI1AlmTm,
+            [UserSettingType.DI2DelayTm] =  Setting.DI2DelayTm,
+            [UserSettingType.DI2AlmTm] =  Setting.DI2AlmTm,
+            [UserSettingType.AlmCommTm] =  Setting.AlmCommTm,
+            [UserSettingType.AlmPumpTm] =  Setting.AlmPumpTm,
+            [UserSettingType.AlmPumpTemp] =  Setting.AlmPumpTemp,
+            [UserSettingType.RTUMode] =  Setting.CommSet,
+            [UserSettingType.SerialProtocol] =  Setting.CommSet,
+            [UserSettingType.TerminatingResistor] =  Setting.CommSet,
+            [UserSettingType.CommSAdr] =  Setting.CommSAdr,
+            [UserSettingType.CommunicationSpeed] =  Setting.CommSet,
+            [UserSettingType.DI1Sel] =  Setting.DI1Sel,
+            [UserSettingType.DI1Type] =  Setting.DI1Sel,
+            [UserSettingType.DI1Operation] =  Setting.DI1Sel,
+            [UserSettingType.DI2Sel] =  Setting.DI2Sel,
+            [UserSettingType.DI2Type] =  Setting.DI2Sel,
+            [UserSettingType.DI2Operation] =  Setting.DI2Sel,
+            [UserSettingType.DO1Sel] =  Setting.DO1Sel,
+            [UserSettingType.DO1Operation] =  Setting.DO1Sel,
+            [UserSettingType.DO1Alarm] =  Setting.DO1Sel,
+            [UserSettingType.DO1Maintenance] =  Setting.DO1Sel,
+            [UserSettingType.DO2Sel] =  Setting.DO2Sel,
+            [UserSettingType.DO2Operation] =  Setting.DO2Sel,
+            [UserSettingType.DO2Alarm] =  Setting.DO2Sel,
+            [UserSettingType.DO2Maintenance] =  Setting.DO2Sel,
+            [UserSettingType.DO3Sel] =  Setting.DO3Sel,
+            [UserSettingType.DO3Operation] =  Setting.DO3Sel,
+            [UserSettingType.DO3Alarm] =  Setting.DO3Sel,
+            [UserSettingType.DO3Maintenance] =  Setting.DO3Sel
+        };
+    }
+}
