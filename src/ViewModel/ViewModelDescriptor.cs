@@ -17,6 +17,20 @@ namespace HRR.ViewModel
         public const string SpecificationViewModelName = "Specification";
         public const string WelcomeViewModelName = "Welcome";
 
+        /// <summary>
+        /// The view names the shell switches between; Diagram stands for DiagramAir or
+        /// DiagramWater, chosen by the cooling type.
+        /// </summary>
+        public static class ViewName
+        {
+            public const string About = AboutViewModelName;
+            public const string Diagram = "Diagram";
+            public const string DiagramAir = DiagramAirViewModelName;
+            public const string DiagramWater = DiagramWaterViewModelName;
+            public const string Graph = GraphViewModelName;
+            public const string Welcome = WelcomeViewModelName;
+        }
+
         public enum ConfirmedAction
         {
             ManualConnection,

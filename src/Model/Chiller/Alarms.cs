@@ -5,7 +5,6 @@ using System.Linq;
 using System.Globalization;
 using HRR.ViewModel;
 using System.Windows.Media.Media3D;
-using HRR.Model.Utilities;
 using System.Resources;
 
 namespace HRR.Model.Chiller

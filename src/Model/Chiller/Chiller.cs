@@ -1,6 +1,3 @@
-using HRR.Broker;
-using HRR.Util;
-
 using System;
 using System.Collections.Generic;
 
@@ -32,7 +29,7 @@ namespace HRR.Model.Chiller
 
         public ProcessData ProcessData { get; private set; }
 
-        public Broker.Broker Broker { get; set; }
+        public Broker Broker { get; set; }
 
         /// <summary>
         /// Disposes only the live data table and the log file writer owned by ProcessData; the

@@ -70,6 +70,10 @@ namespace HRR.Model.Chiller
             DO2Sel,
             DO3Sel,
             IntDt,
+            AlarmBehaviour1To16 = AlmWrnLo,
+            AlarmBehaviour17To32 = AlmWrnHi,
+            CriticalAlarmBehaviour1To16 = AlmFltLo,
+            CriticalAlarmBehaviour17To32 = AlmFltHi,
         }
 
         public enum AlarmBehaviour

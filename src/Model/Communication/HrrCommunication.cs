@@ -1,4 +1,5 @@
 using System.IO.Ports;
+using HRR.ViewModel;
 
 namespace HRR.Model.Communication
 {
@@ -20,6 +21,19 @@ namespace HRR.Model.Communication
         private const int ChecksumStartIndexCutOffLength = 2;
         private const int NumberOfDataBits = 7;
         private const int Timeout = 200;
+
+        /// <summary>
+        /// The views whose requests are keyed in Request, by their view model names.
+        /// </summary>
+        public static class Window
+        {
+            public const string MainWindow = ViewModelDescriptor.MainWindowViewModelName;
+            public const string DiagramAir = ViewModelDescriptor.DiagramAirViewModelName;
+            public const string DiagramWater = ViewModelDescriptor.DiagramWaterViewModelName;
+            public const string CustomerCommunication = ViewModelDescriptor.CustomerCommunicationViewModelName;
+            public const string Maintenance = ViewModelDescriptor.MaintenanceViewModelName;
+            public const string Settings = ViewModelDescriptor.SettingsViewModelName;
+        }
 
         public HrrCommunication(CustomSerialPort serialPort) : base(serialPort) { }
 
