@@ -45,8 +45,8 @@ namespace HRR.View
         }
 
         /// <summary>
-        /// The handlers here have empty bodies, so editing or pressing the button changes nothing
-        /// yet.
+        /// The handlers here have empty bodies; the text boxes are bound to the view model
+        /// instead.
         /// </summary>
         private void OnClearUI(object sender, EventArgs e)
         {
@@ -61,7 +61,7 @@ namespace HRR.View
 
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            
+            ((SettingsViewModel)DataContext).TransferSettingsToChillerCommand.Execute(null);
         }
         /// <summary>
         /// Brush parsed from a hex ARGB string: alpha FF, red 00, green 73, blue BE.

@@ -19,5 +19,10 @@ namespace HRR.ViewModel
                 return Shell.Chiller.OperationStatus.DiValve ? "open" : "closed";
             }
         }
+
+        public override void OnChillerRefreshed(object sender, System.EventArgs e)
+        {
+            OnPropertyChanged("DiValveStatus");
+        }
     }
 }
