@@ -19,10 +19,5 @@ namespace HRR.ViewModel
                 return Shell.Chiller.OperationStatus.DiValve ? "open" : "closed";
             }
         }
-
-        public override void OnChillerRefreshed(object sender, System.EventArgs e)
-        {
-            OnPropertyChanged("DiValveStatus");
-        }
     }
 }
