@@ -27,9 +27,9 @@ namespace HRR.Model.FileOperation
         public const int HeatLoadIndex = 6;
         public const int DiIndex = 7;
         public const int FlowRateIndex = 5;
-        public const int InletTemperatureIndex = 2;
+        public const int InletTemperatureIndex = 3;
         public const int OutletPressureIndex = 4;
-        public const int OutletTemperatureIndex = 3;
+        public const int OutletTemperatureIndex = 2;
         public const int TimeIndex = 0;
         /// <summary>
         /// This matches the four lines written by LogFileWriter.WriteHeader.
