@@ -66,6 +66,24 @@ namespace HRR.Tests
         }
 
         [Fact]
+        public void RangeOfMoreThan4096SamplesComesBackAveragedInto4096Points()
+        {
+            var writer = new LogFileWriter();
+            writer.WriteHeader("", "", false, true);
+            for (int t = 0; t < 4100; t++)
+            {
+                writer.DumpData(t, 20, 23, 18, 0.35, 20, 3.5);
+            }
+
+            var time = Read(false, true, 0, 4100).Time;
+            writer.CleanUp();
+
+            Assert.Equal(4096, time.Count);
+            Assert.Equal(new[] { 0.5, 2.5, 4.5, 6.5, 8, 9 }, time.Take(6));
+            Assert.Equal(4099, time.Last());
+        }
+
+        [Fact]
         public void RegistersAreScaledByTheirDivisorAndOnlyTheFirstOutOfRangeMeansPowerOff()
         {
             var data = new ProcessData(new Type(), new Settings());

@@ -209,7 +209,7 @@ namespace HRR.Model.FileOperation
                 // Output is capped at AveragedDumpedDataLength buckets.
                 if (positionInWeights == AveragedDumpedDataLength) break;
 
-                position += (int)containerWeights[positionInWeights];
+                position += (int)containerWeights[positionInWeights - 1];
             }
 
             for (int i = 0; i < tempTime.Count; i++)
