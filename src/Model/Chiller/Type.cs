@@ -159,6 +159,7 @@ namespace HRR.Model.Chiller
             HrrConstants.MaximumSettingLimit[SettingConstants.Setting.AlmLoFlow] = HrrConstants.MaximumSettingLimitDefault[SettingConstants.Setting.AlmLoFlow];            
             HrrConstants.MinimumSettingLimit[SettingConstants.Setting.TempSp] = HrrConstants.MinimumSettingLimitDefault[SettingConstants.Setting.TempSp];
             HrrConstants.MinimumSettingLimit[SettingConstants.Setting.TOTempHi] = HrrConstants.MinimumSettingLimitDefault[SettingConstants.Setting.TOTempHi];
+            HrrConstants.MinimumSettingLimit[SettingConstants.Setting.PumpOutput] = HrrConstants.MinimumSettingLimitDefault[SettingConstants.Setting.PumpOutput];
             HrrConstants.MinimumSettingLimit[SettingConstants.Setting.AlmLoFlow] = HrrConstants.MinimumSettingLimitDefault[SettingConstants.Setting.AlmLoFlow];
         }
 
