@@ -66,6 +66,39 @@ namespace HRR.Tests
         }
 
         [Fact]
+        public void DumpLogOfADiUnitWithTheZOptionReadsBackItsDi()
+        {
+            var type = new Type { RawChillerType = "000C04C800010001" };
+            var data = new ProcessData(type, new Settings { SetTemperature = "20.0" }) { DiValue = "1.5" };
+            data.RawProcessData = Sample(1800, 2300, 350, 15, 200);
+
+            var read = Read(type.DiSensor, type.NotZorZ1Type, 0, 1);
+            data.LogFileWriter.CleanUp();
+
+            Assert.Equal(1.5, read.Table.Rows[0]["Di"]);
+        }
+
+        [Fact]
+        public void HeaderWrittenAfterAResetHasOneTitlePerColumn()
+        {
+            var data = new ProcessData(new Type { RawChillerType = "000C04C800010000" }, new Settings { SetTemperature = "20.0" }) { DiValue = "1.5" };
+            data.RawProcessData = Sample(1800, 2300, 350, 15, 200);
+            // As the reset-time command does it.
+            data.LogFileWriter.ResetFile();
+            data.Reset();
+            data.RawProcessData = Sample(1800, 2300, 350, 15, 200);
+
+            string[] lines;
+            using (var reader = new StreamReader(new FileStream(LogFileWriter.GetFilePath(LogFileWriter.FileName), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                lines = reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            }
+            data.LogFileWriter.CleanUp();
+
+            Assert.Equal(lines[4].Split(';').Length, lines[3].Split(';').Length);
+        }
+
+        [Fact]
         public void RangeOfMoreThan4096SamplesComesBackAveragedInto4096Points()
         {
             var writer = new LogFileWriter();

@@ -83,6 +83,23 @@ namespace HRR.Tests
         }
 
         [Fact]
+        public void PingTakesA400VSupplyFromBits0To9BesideTheWaterCooledFlag()
+        {
+            // Here the test is the unit: register 8667 reads 0590, water cooled (bit 10) and 400 V.
+            var unit = lines.Start("COM6", "STDIO");
+            unit.StandardInput.Write(":650402059000\r\n");
+            unit.StandardInput.Flush();
+            var searcher = new ChillerSearcher();
+            ChillerConnectionCompletedEventArgs result = null;
+            searcher.ChillerConnectionCompleted += (sender, e) => result = e;
+
+            searcher.ManuallyConnectChiller("USB Serial Port (COM6)");
+
+            Assert.True(result.ChillerConnected);
+            result.HrrCommunication.SerialPort.Close();
+        }
+
+        [Fact]
         public async Task PollingCycleGivesOneMergedResponsePerTypeThatTheModelParses()
         {
             lines.StartChiller();

@@ -25,12 +25,13 @@ namespace HRR.Tests
         [Fact]
         public void OperationTimesJoinTwentyRegistersIntoTenValuesAndClampTheRemainingTimes()
         {
-            // Low word first: operating 1234 h, pump 25000 h, compressor 1000 h, ventilator 500 h,
+            // Low word first: operating 1234 h, pump 70000 h, compressor 1000 h, ventilator 500 h,
             // DI filter 300 h, dust filter 100 h, power 100000 s.
             var times = new OperationTimes { DiFilterMaintenanceTime = 200, DustFilterMaintenanceTime = 1000 };
-            times.RawOperationTimes = "00000000" + "04D20000" + "61A80000" + "03E80000" + "01F40000" + "012C0000" + "00640000" + "00000000" + "00000000" + "86A00001";
+            times.RawOperationTimes = "00000000" + "04D20000" + "11700001" + "03E80000" + "01F40000" + "012C0000" + "00640000" + "00000000" + "00000000" + "86A00001";
 
             Assert.Equal(1234, times.OperatingTime);
+            Assert.Equal(70000, times.PumpTime);
             Assert.Equal(0, times.PumpRemainingTime);
             Assert.Equal(59000, times.CompressorRemainingTime);
             Assert.Equal(19500, times.VentilatorRemainingTime);

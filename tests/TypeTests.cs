@@ -35,7 +35,8 @@ namespace HRR.Tests
 
             _ = new Type { RawChillerType = "0032019000000100" }.ProductNumber;
             Assert.Equal(40, HrrConstants.MinimumSettingLimit[Setting.PumpOutput]);
-            Assert.Equal(4, HrrConstants.MaximumSettingLimit[Setting.AlmLoFlow]);
+            Assert.Equal(5, HrrConstants.MinimumSettingLimit[Setting.AlmLoFlow]);
+            Assert.Equal(40, HrrConstants.MaximumSettingLimit[Setting.AlmLoFlow]);
 
             _ = new Type { RawChillerType = "000C006400000000" }.ProductNumber;
             foreach (var setting in new[] { Setting.TempSp, Setting.TOTempHi, Setting.PumpOutput, Setting.AlmLoFlow })

@@ -143,8 +143,8 @@ namespace HRR.Model
                 powerSupply = Convert.ToInt16(response.Substring(ChillerSearcher.PowerSupplyRegisterLength, 2), ChillerSearcher.HexadecimalBase);
                 // These three characters overlap the two read as power supply, so a reply can
                 // match the status value 400 even when the power-supply value is neither 100 nor
-                // 200.
-                chillerStatus = Convert.ToInt16(response.Substring(8,3), ChillerSearcher.HexadecimalBase);
+                // 200. Bit 10 is the water-cooled flag, so only bits 0-9 hold the supply.
+                chillerStatus = Helpers.ExtractIntegerPart(Convert.ToInt16(response.Substring(8,3), ChillerSearcher.HexadecimalBase), 9);
             }
             catch
             {

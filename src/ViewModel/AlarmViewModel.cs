@@ -93,7 +93,7 @@ namespace HRR.ViewModel
                     getCurrentAlarmsCommand = new RelayCommand(p =>
                     {
                         // Clears the detail before asking the chiller again so that stale text
-                        // does not stay next to the new list. userSelection is kept as it was.
+                        // does not stay next to the new list.
                         ClearAlarms();
                         Shell.Chiller.AcceptCommand(Commands.GetCurrentAlarms);
                     });
@@ -164,6 +164,7 @@ namespace HRR.ViewModel
         {
             AlarmDescription = "";
             AlarmDetail = "";
+            userSelection = 0;
         }
 
         private void OnLanguageChanged(object sender, EventArgs e)

@@ -702,7 +702,7 @@ namespace HRR.ViewModel
             {
                 if (ex is System.IO.IOException)
                 {
-                    Shell.PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, Localization.GetLocalizedValue("CloseSavingFile"));
+                    PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, Localization.GetLocalizedValue("CloseSavingFile"));
                 }
                 return null;
             }
@@ -730,7 +730,7 @@ namespace HRR.ViewModel
             catch (Exception ex)
             {
                 if (ex is System.IO.IOException)
-                    Shell.PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, Localization.GetLocalizedValue("CloseSavingFile"));
+                    PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, Localization.GetLocalizedValue("CloseSavingFile"));
             }
         }
 

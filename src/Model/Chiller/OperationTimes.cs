@@ -134,17 +134,15 @@ namespace HRR.Model.Chiller
         private void ParseOperationTimes(string rawOperationTimes)
         {
             operationTimes = SplitOperationTimes(rawOperationTimes);
-            // Convert.ToInt16 throws OverflowException for values above 32767, even though the
-            // 32-bit decode allows larger ones.
-            OperatingTime = Convert.ToInt16(operationTimes[(int)OperationTimeTypes.OperatingTime]);
-            VentilatorTime = Convert.ToInt16(operationTimes[(int)OperationTimeTypes.VentilatorTime]);
+            OperatingTime = Convert.ToInt32(operationTimes[(int)OperationTimeTypes.OperatingTime]);
+            VentilatorTime = Convert.ToInt32(operationTimes[(int)OperationTimeTypes.VentilatorTime]);
             VentilatorRemainingTime = GetRemaining(VentilatorMaintenanceTime - VentilatorTime);
-            PumpTime = Convert.ToInt16(operationTimes[(int)OperationTimeTypes.PumpTime]);
+            PumpTime = Convert.ToInt32(operationTimes[(int)OperationTimeTypes.PumpTime]);
             PumpRemainingTime = GetRemaining(PumpMaintenanceTime - PumpTime);
-            CompressorTime = Convert.ToInt16(operationTimes[(int)OperationTimeTypes.CompressorTime]);
+            CompressorTime = Convert.ToInt32(operationTimes[(int)OperationTimeTypes.CompressorTime]);
             CompressorRemainingTime = GetRemaining(CompressorMaintenanceTime - CompressorTime);
-            DiFilterTime = Convert.ToInt16(operationTimes[(int)OperationTimeTypes.DiFilterTime]);
-            DustFilterTime = Convert.ToInt16(operationTimes[(int)OperationTimeTypes.DustFilterTime]);
+            DiFilterTime = Convert.ToInt32(operationTimes[(int)OperationTimeTypes.DiFilterTime]);
+            DustFilterTime = Convert.ToInt32(operationTimes[(int)OperationTimeTypes.DustFilterTime]);
             // Index 9, the last value, converted from seconds to whole hours by integer division,
             // e.g. 7200 gives 2.
             PowerTime = Convert.ToInt32(operationTimes[(int)OperationTimeTypes.CompressorTime + 6]) / 3600;

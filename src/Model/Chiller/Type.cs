@@ -214,8 +214,7 @@ namespace HRR.Model.Chiller
             }
             else
             {
-                HrrConstants.MaximumSettingLimit[SettingConstants.Setting.AlmLoFlow] = 4d;
-                // The minimum limit here is set above the maximum one.
+                HrrConstants.MaximumSettingLimit[SettingConstants.Setting.AlmLoFlow] = 40d;
                 HrrConstants.MinimumSettingLimit[SettingConstants.Setting.AlmLoFlow] = 5d;
 
                 if (ChillerCapacity == 50)

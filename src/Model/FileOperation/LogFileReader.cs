@@ -265,7 +265,8 @@ namespace HRR.Model.FileOperation
 
             if (diType)
             {
-                di.Add(Convert.ToDouble(dataSet[DiIndex], CultureInfo.InvariantCulture));
+                // Without flow and heat load the writer puts DI in the flow rate's column.
+                di.Add(Convert.ToDouble(dataSet[noZType ? DiIndex : FlowRateIndex], CultureInfo.InvariantCulture));
             }
             else
             {

@@ -65,27 +65,27 @@ namespace HRR.Model.FileOperation
         }
 
         /// <summary>
-        /// Header columns must match the fields DumpData writes. Calling this twice appends the
-        /// optional titles again.
+        /// Header columns must match the fields DumpData writes.
         /// </summary>
         public void WriteHeader(string time, string fileHeaderInformation, bool diSensor, bool notZorZ1Type)
         {
             noZType = notZorZ1Type;
+            string titles = headerTableTitles;
             if (notZorZ1Type)
             {
-                headerTableTitles += ";Flow Rate [L/min]; ESTIMATED Heat Load [kW]";
+                titles += ";Flow Rate [L/min]; ESTIMATED Heat Load [kW]";
             }
 
             if (diSensor)
             {
-                headerTableTitles += ";DI [microSiemens/cm]";
+                titles += ";DI [microSiemens/cm]";
             }
 
             WriteLine(HeaderTextDate + time);
             WriteLine(fileHeaderInformation);
 
             WriteLine("");
-            WriteLine(headerTableTitles);
+            WriteLine(titles);
         }
 
         public void ResetFile()
