@@ -124,6 +124,8 @@ namespace HRR.Tests
             Assert.Equal("22.1", processData[HrrConstants.TH1]);
             Assert.Equal("18.5", processData[HrrConstants.DischargeFlowRate]);
             Assert.Equal("0.35", processData[HrrConstants.DischargePressure]);
+            // The main window's leak and level-switch lamps come from the port I/O registers.
+            Assert.Equal(new string('0', 28), Content(messages, RequestType.ReadPortIoStatus));
         }
 
         [Fact]

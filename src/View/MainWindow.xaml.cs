@@ -17,11 +17,17 @@ namespace HRR.View
         }
         /// <summary>
         /// Lets the view model stop its work before the window closes; a DataContext that is not
-        /// MainWindowViewModel would throw here.
+        /// MainWindowViewModel would throw here. With a chiller connected the first close is
+        /// cancelled: the broker ends the program once the unit has answered the disconnect.
         /// </summary>
         private void ClosingHandler(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            (this.DataContext as ViewModel.MainWindowViewModel).ShutDown();
+            var viewModel = this.DataContext as ViewModel.MainWindowViewModel;
+            if (viewModel.Chiller == null || !viewModel.Chiller.Broker.ShutDown)
+            {
+                e.Cancel = viewModel.Chiller != null;
+                viewModel.ShutDown();
+            }
         }
     }
 }
