@@ -169,12 +169,13 @@ namespace HRR.Model.FileOperation
 
         /// <summary>
         /// If the file is locked, "1" is prefixed and creation retried. Example: "1DUMP…", then
-        /// "11DUMP…". This loops until it succeeds.
+        /// "11DUMP…". After ten failed names the last error is thrown.
         /// </summary>
         private string CreateDumpFile(string fileName)
         {
             Exception exception;
             var randomPrefix = 1;
+            var tries = 0;
             do
             {
                 exception = null;
@@ -190,8 +191,8 @@ namespace HRR.Model.FileOperation
                     exception = e;
                     fileName = randomPrefix.ToString() + fileName;
                 }
-            } while (exception != null);
-            return "";
+            } while (exception != null && ++tries < 10);
+            throw exception;
         }
 
         private void WriteLine(string line)
