@@ -117,6 +117,19 @@ namespace HRR.Tests
         }
 
         [Fact]
+        public void SavingTheLogToAPathThatCannotBeMadeFailsToTheCaller()
+        {
+            var writer = new LogFileWriter();
+            var notAFolder = Path.GetTempFileName();
+
+            var error = Record.Exception(() => LogFileWriter.SaveFile(Path.Combine(notAFolder, "log.csv")));
+            writer.CleanUp();
+            File.Delete(notAFolder);
+
+            Assert.IsAssignableFrom<IOException>(error);
+        }
+
+        [Fact]
         public void RegistersAreScaledByTheirDivisorAndOnlyTheFirstOutOfRangeMeansPowerOff()
         {
             var data = new ProcessData(new Type(), new Settings());

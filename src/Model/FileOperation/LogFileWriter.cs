@@ -29,7 +29,7 @@ namespace HRR.Model.FileOperation
         }
 
         /// <summary>
-        /// Copies the dump and unhides the copy. Failures are silent.
+        /// Copies the dump and unhides the copy. Failures are thrown to the caller.
         /// </summary>
         public static void SaveFile(string filePath)
         {
@@ -42,7 +42,7 @@ namespace HRR.Model.FileOperation
             }
             catch
             {
-                //Do Nothing
+                throw;
             }
         }
 
