@@ -18,8 +18,8 @@ namespace HRR
         }
         public static void Log(string log)
         {
-            // If opening the file failed in Load, streamWriter is null and this call throws.
-            streamWriter.WriteLine(log);
+            // If opening the file failed in Load, streamWriter is null and nothing is written.
+            streamWriter?.WriteLine(log);
         }
         public static void Close()
         {
