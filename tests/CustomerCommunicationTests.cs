@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using HRR.Model.Chiller;
+using HRR.Model.FileOperation;
 using Xunit;
 
 namespace HRR.Tests
@@ -37,6 +39,17 @@ namespace HRR.Tests
 
             Assert.Equal("CDEFGHIJKL".Select(c => c.ToString()), Entries(communication.ReceivedHistory));
             Assert.Equal("CDEFGHIJKL".Select(c => c.ToString()), Entries(communication.SentHistory));
+        }
+
+        [Fact]
+        public void CommunicationLogThatCannotBeCreatedFailsToTheCaller()
+        {
+            var notAFolder = Path.GetTempFileName();
+
+            var error = Record.Exception(() => new CommunicationLogFileWriter(Path.Combine(notAFolder, "log.csv"), "header"));
+            File.Delete(notAFolder);
+
+            Assert.IsAssignableFrom<IOException>(error);
         }
     }
 }

@@ -26,6 +26,7 @@ namespace HRR.Model.FileOperation
             catch (Exception exception)
             {
                 Logger.Log(exception.Message);
+                throw;
             }
         }
 
