@@ -36,8 +36,18 @@ namespace HRR
             // Satellite resource assemblies are not embedded, so they fall back to normal probing.
             if (name.EndsWith("_resources")) return null;
             var theService = new ResourceManager(this.GetType().Namespace + ".Properties.Resources", Assembly.GetExecutingAssembly());
-            var bytes = (byte[])theService.GetObject(name);
-            return Assembly.Load(bytes);
+            // An assembly that is not embedded, or a build without the resources, also falls back
+            // to normal probing.
+            byte[] bytes;
+            try
+            {
+                bytes = (byte[])theService.GetObject(name);
+            }
+            catch (MissingManifestResourceException)
+            {
+                return null;
+            }
+            return bytes == null ? null : Assembly.Load(bytes);
         }
     }
 }
