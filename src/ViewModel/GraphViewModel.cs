@@ -685,8 +685,8 @@ namespace HRR.ViewModel
 
         /// <summary>
         /// Copies the hidden working log to the chosen path and clears only the Hidden attribute on
-        /// the copy. Overwrites an existing file. Any I/O error is swallowed and the user gets no
-        /// feedback.
+        /// the copy. Overwrites an existing file. A locked file prompts the user to close it; any
+        /// other failure prompts that the log was not saved.
         /// </summary>
         public void SaveFile(string filePath)
         {
@@ -697,8 +697,9 @@ namespace HRR.ViewModel
                 attributes = RemoveAttribute(attributes, FileAttributes.Hidden);
                 File.SetAttributes(filePath, attributes);
             }
-            catch
+            catch (Exception ex)
             {
+                Shell.PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, Localization.GetLocalizedValue(ex is IOException ? "CloseSavingFile" : "LogNotSaved"));
             }
         }
 
@@ -1086,10 +1087,10 @@ namespace HRR.ViewModel
                         Series firstSeries = chart.Series[0];
 
                         //set up closest point
-                        if (firstSeries != null)
+                        if (firstSeries != null && firstSeries.Points.Count > 0)
                         {
                             // Nearest sample by X distance only. Ties go to the earliest index.
-                            // With an empty first series, Min() throws.
+                            // A click while the first series has no points pins nothing.
                             double[] distance = new double[firstSeries.Points.Count];
 
                             for (int i = 0; i < firstSeries.Points.Count; i++)
@@ -1526,7 +1527,8 @@ namespace HRR.ViewModel
 
                 // The window is hours plus minutes, at most 24 h. Exactly one minute is rejected
                 // because SetTimeWindow() scrolls with a one-minute lead. A window of 0 seconds
-                // still passes. On rejection, the last accepted values are restored.
+                // still passes; negative counts are rejected. On rejection, the last accepted
+                // values are restored.
                 case "TimeWindow":
                     if (!int.TryParse(xHours, NumberStyles.Integer, CultureInfo.InvariantCulture, out int hours) || !int.TryParse(xMinutes, NumberStyles.Integer, CultureInfo.InvariantCulture, out int minutes))
                     {
@@ -1535,7 +1537,7 @@ namespace HRR.ViewModel
                         return;
                     }
 
-                    if (hours > 24 || minutes > 59)
+                    if (hours > 24 || minutes > 59 || hours < 0 || minutes < 0)
                     {
                         DefaultTimeWindow();
                         Shell.PromptUser(ViewModelDescriptor.UserPrompts.FadingInformation, XWindowErrorMessage, false, ViewModelDescriptor.ConfirmedAction.ManualConnection, ViewModelDescriptor.ViewType.Shell);
