@@ -23,12 +23,10 @@ namespace HRR.ViewModel
             {
                 if (chillerIsConnected != value)
                 {
-                    // This is an assignment, not a comparison. While booting or during a
-                    // user-requested disconnect it sets the field to false and skips the block.
-                    // Otherwise it sets it to true and resets to the About screen, clears
-                    // forceAutoConnect and refreshes the ports. Line 50 then overwrites the field
-                    // with the real value.
-                    if (chillerIsConnected = (!isBooting && !Disconnecting))
+                    // A link that was up and drops while not booting and not during a
+                    // user-requested disconnect resets to the About screen, clears
+                    // forceAutoConnect and refreshes the ports. A new connection skips the block.
+                    if (chillerIsConnected && !isBooting && !Disconnecting)
                     {
                         ChangeViewModel("About");
                         // Clearing forceAutoConnect makes the next ports-fetched callback show a
@@ -710,7 +708,8 @@ namespace HRR.ViewModel
 
         /// <summary>
         /// Saves the running log to a path the user chooses. An IOException prompts the user to
-        /// close the file. Other exceptions are ignored.
+        /// close the file. Any other failure, a cancelled dialog included, prompts that the log was
+        /// not saved.
         /// </summary>
         public void SaveLog()
         {
@@ -729,8 +728,7 @@ namespace HRR.ViewModel
 
             catch (Exception ex)
             {
-                if (ex is System.IO.IOException)
-                    PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, Localization.GetLocalizedValue("CloseSavingFile"));
+                PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, Localization.GetLocalizedValue(ex is System.IO.IOException ? "CloseSavingFile" : "LogNotSaved"));
             }
         }
 
@@ -958,18 +956,18 @@ namespace HRR.ViewModel
                 PromptUser(ViewModelDescriptor.UserPrompts.ConfirmedInformation, AutoConnectionFailedText);
             }
             LoadDefaultSubViewModelSize();
-            CurrentViewModel = ViewModelFactory.CreateViewModel(ViewModelDescriptor.ViewName.About, this);
+            ChangeViewModel(ViewModelDescriptor.ViewName.About);
         }
 
         /// <summary>
-        /// Returns the first listed port whose text contains portName, or null. A short name such
-        /// as "COM1" also matches longer entries such as "COM10", whichever comes first.
+        /// Returns the listed port that is portName itself or contains "(portName)", or null. A
+        /// short name such as "COM1" matches "USB Serial Port (COM1)" and not "(COM10)".
         /// </summary>
         private string LengthenComPortName(string portName)
         {
             foreach (var port in ComPorts)
             {
-                if (port.Contains(portName))
+                if (port == portName || port.Contains("(" + portName + ")"))
                 {
                     return port;
                 }
@@ -995,8 +993,9 @@ namespace HRR.ViewModel
         }
 
         /// <summary>
-        /// Fired when the process data detects a time skip. The log is saved before it is reset, so
-        /// the data is not lost. The graph view resets through its own method.
+        /// Fired when the process data detects a time skip. The log is saved before it is reset;
+        /// when it is not saved, SaveLog tells the user so. The graph view resets through its own
+        /// method.
         /// </summary>
         private void OnTimeSkipped(object sender, EventArgs e)
         {
