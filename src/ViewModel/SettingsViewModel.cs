@@ -110,9 +110,9 @@ namespace HRR.ViewModel
                 {
                     item.ForceInput("", true);
                 }
-                // Clears the first 80 slots of the write buffer; WriteSettings must hold at least
-                // 80 entries or this throws.
-                for (int i = 0; i < 80; i++)
+                // Clears every slot of the write buffer, which a loaded file may have made
+                // shorter or longer than 80 entries.
+                for (int i = 0; i < UserSetting.WriteSettings.Length; i++)
                 {
                     UserSetting.WriteSettings[i] = null;
                 }

@@ -100,9 +100,15 @@ namespace HRR.ViewModel
 				{
 					// ValidateInput sets blockValidation to true before it does anything else.
 					// Dependent settings it updates therefore skip validation, and the flag is
-					// only cleared here once the outer call returns.
-					InputColor = ValidateInput(Name);
-					blockValidation = false;
+					// only cleared here once the outer call returns or throws.
+					try
+					{
+						InputColor = ValidateInput(Name);
+					}
+					finally
+					{
+						blockValidation = false;
+					}
 				}
 
 				OnPropertyChanged(nameof(InputColor));
