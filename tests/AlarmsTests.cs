@@ -25,6 +25,16 @@ namespace HRR.Tests
         }
 
         [Fact]
+        public void AlarmOccuredWhileAnyAlarmBitIsSet()
+        {
+            var alarms = new Alarms { RawAlarms = "00000002" };
+            Assert.True(alarms.AlarmOccured);
+
+            alarms.RawAlarms = "00000000";
+            Assert.False(alarms.AlarmOccured);
+        }
+
+        [Fact]
         public void ChillerMustStopOnlyForNewAlarmsThatSettingsRegister51MarksAsStopping()
         {
             var settings = new Settings();

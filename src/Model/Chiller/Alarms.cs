@@ -236,8 +236,8 @@ namespace HRR.Model.Chiller
             var currentAlarmTable = Helpers.ExtractTruthTable(rawAlarms);
             Array.Clear(NewAlarmTable, 0, 32);
             NewAlarmOccured = false;
-            // Set to true only when no bit is set.
-            AlarmOccured = !currentAlarmTable.Contains(true);
+            // Set to true while any bit is set.
+            AlarmOccured = currentAlarmTable.Contains(true);
             for (int i = 0; i < 32; i++)
             {
                 NewAlarmTable[i] = currentAlarmTable[i] && !AlarmTable[i];
