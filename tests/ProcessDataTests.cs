@@ -79,13 +79,14 @@ namespace HRR.Tests
         }
 
         [Fact]
-        public void HeaderWrittenAfterAResetHasOneTitlePerColumn()
+        public void ResetTimeStartsTheLiveTimesAgainAndWritesAHeaderWithOneTitlePerColumn()
         {
             var data = new ProcessData(new Type { RawChillerType = "000C04C800010000" }, new Settings { SetTemperature = "20.0" }) { DiValue = "1.5" };
             data.RawProcessData = Sample(1800, 2300, 350, 15, 200);
             // As the reset-time command does it.
             data.LogFileWriter.ResetFile();
             data.Reset();
+            data.LiveData.Reset();
             data.RawProcessData = Sample(1800, 2300, 350, 15, 200);
 
             string[] lines;
@@ -96,6 +97,7 @@ namespace HRR.Tests
             data.LogFileWriter.CleanUp();
 
             Assert.Equal(lines[4].Split(';').Length, lines[3].Split(';').Length);
+            Assert.Equal(new[] { 0.0 }, data.LiveData.Time);
         }
 
         [Fact]

@@ -42,12 +42,10 @@ namespace HRR.Model.Chiller
             }
         }
 
-        /// <summary>
-        /// Only the table rows are cleared; Time keeps its values.
-        /// </summary>
         public void Reset()
         {
             Table.Rows.Clear();
+            Time.Clear();
         }
     }
 }
