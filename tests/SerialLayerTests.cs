@@ -65,6 +65,18 @@ namespace HRR.Tests
         }
 
         [Fact]
+        public async Task AutomaticConnectPingsThePortsWhenThePortCarryingTheDeviceNameDoesNotOpen()
+        {
+            lines.StartChiller();
+
+            var result = await AutomaticallyConnect(Constant(typeof(ChillerSearcher), "DeviceName") + " (COM4)", "USB Serial Port (COM7)");
+
+            Assert.True(result.ChillerConnected);
+            Assert.Equal("COM7", result.HrrCommunication.SerialPort.PortName);
+            result.HrrCommunication.SerialPort.Close();
+        }
+
+        [Fact]
         public async Task AutomaticConnectPingsThePortsAndPassesOverAPeerFailingThePowerSupplyCheck()
         {
             lines.StartChiller();

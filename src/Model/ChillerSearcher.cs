@@ -61,8 +61,8 @@ namespace HRR.Model
         private void SearchChiller(object sender, DoWorkEventArgs e)
         {
             this.hrrCommunication = null;
-            // Matching by device name wins; pinging every port runs only when no port carries the
-            // known name.
+            // Matching by device name wins; pinging every port runs only when no port carrying the
+            // known name opens.
             this.hrrCommunication = SearchChillerByName(this.comPorts);
 
             this.chillerFound = false;
@@ -107,9 +107,13 @@ namespace HRR.Model
             {
                 if (comPort.StartsWith(DeviceName))
                 {
-                    // A name match is returned without pinging, so the power-supply check is
-                    // skipped on this path.
-                    return new Communication.HrrCommunication(new Communication.CustomSerialPort(ShortenComPortName(comPort)));
+                    // A name match that opens is returned without pinging, so the power-supply
+                    // check is skipped on this path.
+                    Communication.HrrCommunication hrrCommunication = new Communication.HrrCommunication(new Communication.CustomSerialPort(ShortenComPortName(comPort)));
+                    if (hrrCommunication.SerialPort.IsOpen)
+                    {
+                        return hrrCommunication;
+                    }
                 }
             }
 
@@ -190,8 +194,8 @@ namespace HRR.Model
         private void OnChillerSearchCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Raised on the thread that started the worker; the worker is disposed only after
-            // listeners have run.
-            ChillerConnectionCompleted?.Invoke(this, new ChillerConnectionCompletedEventArgs(this.chillerFound, true, this.hrrCommunication));
+            // listeners have run. A search that threw counts as no chiller found.
+            ChillerConnectionCompleted?.Invoke(this, new ChillerConnectionCompletedEventArgs(this.chillerFound && e.Error == null, true, this.hrrCommunication));
             this.searcher.Dispose();
         }
         #endregion
