@@ -201,7 +201,7 @@ namespace HRR.Model
         public static string CutDigits(string input, int digits)
         {
             var decimalString = "N" + digits.ToString(CultureInfo.InvariantCulture);
-            return Convert.ToDouble(input).ToString(decimalString);
+            return Convert.ToDouble(input, CultureInfo.InvariantCulture).ToString(decimalString, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
