@@ -294,7 +294,7 @@ namespace HRR.Model
                     var chillerStatus = Helpers.RegisterToTruthTable(response.Content);
 
                     // if the factory setings were transferred to chiller
-                    if (this.factoryReset == true && chillerStatus[3] || (this.writingSettings = chillerStatus[4]))
+                    if (this.factoryReset == true && chillerStatus[3] || (this.writingSettings == true && chillerStatus[4]))
                     {
                         this.messages.AddDynamicRequest(RequestType.ReadSettings, string.Empty);
                         this.shell.Chiller.UpdateCore();
@@ -430,9 +430,9 @@ namespace HRR.Model
                     if (this.shell.Chiller.Settings.RequestedSettings != null)
                     {
                         // Compares characters 0 to 207 and 215 to 318 of the settings strings; the
-                        // 7 characters in between are not compared. While they differ, settings
-                        // are read again.
-                        if (this.writingSettings == true && this.shell.Chiller.Settings.RawSettings.Substring(0, 208) != this.shell.Chiller.Settings.RequestedSettings.Substring(0, 208) || this.shell.Chiller.Settings.RawSettings.Substring(215, 104) != this.shell.Chiller.Settings.RequestedSettings.Substring(215, 104))
+                        // 7 characters in between are not compared. While writing and they differ,
+                        // settings are read again.
+                        if (this.writingSettings == true && (this.shell.Chiller.Settings.RawSettings.Substring(0, 208) != this.shell.Chiller.Settings.RequestedSettings.Substring(0, 208) || this.shell.Chiller.Settings.RawSettings.Substring(215, 104) != this.shell.Chiller.Settings.RequestedSettings.Substring(215, 104)))
                         {
                             this.messages.AddDynamicRequest(RequestType.ReadSettings, string.Empty);
                         }

@@ -37,8 +37,12 @@ namespace HRR.Model
         /// </summary>
         public void RefreshComPorts()
         {
-            // A new worker is created for each refresh, so overlapping refreshes each replace the
-            // field.
+            // A refresh while a fetch is running is left to that fetch and its ComPortsFetched.
+            if (this.comPortFetcher != null && this.comPortFetcher.IsBusy)
+            {
+                return;
+            }
+
             this.comPortFetcher = new BackgroundWorker();
             this.comPortFetcher.DoWork += this.FetchComPorts;
             this.comPortFetcher.RunWorkerCompleted += this.OnComPortsFetched;
@@ -58,7 +62,7 @@ namespace HRR.Model
             {
                 foreach (ManagementObject port in searcher.Get())
                 {
-                    if (port["Caption"].ToString().Contains("(COM"))
+                    if (port["Caption"] != null && port["Caption"].ToString().Contains("(COM"))
                     {
                         this.Ports.Add(port["Caption"].ToString());
                     }

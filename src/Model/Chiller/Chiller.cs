@@ -351,20 +351,18 @@ namespace HRR.Model.Chiller
         private string TrimRtuMessage(string message)
         {
             int trimIndex = 0;
-            // Keeps the index of the last '0' that directly follows a non-'0' character, so the
-            // result ends just before the last run of zeros. Example: "0103A0000" returns "0103A"
-            // (index 5). If no such position exists, trimIndex stays 0 and the result is empty;
-            // the first character is never tested on its own.
-            for (var i = 1; i < message.Length; i++)
+            // Keeps the end of the last byte (hex pair) that is not "00", so the result ends just
+            // before the trailing zero bytes. Example: "0103A00000" returns "0103A0" (index 6).
+            for (var i = 1; i < message.Length; i += 2)
             {
-                // Last non zero digit
-                if ((message[i] == '0') && (message[i - 1] != '0'))
+                // Last non zero byte
+                if (message.Substring(i - 1, 2) != "00")
                 {
-                    trimIndex = i;
+                    trimIndex = i + 1;
                 }
             }
-            // Substring with trimIndex 0 returns an empty string, so a message without a
-            // qualifying zero is shown as blank, not untrimmed.
+            // Substring with trimIndex 0 returns an empty string, so a message of zero bytes only
+            // is shown as blank.
             return message.Substring(0, trimIndex);
         }
     }
