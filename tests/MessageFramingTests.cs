@@ -32,7 +32,7 @@ namespace HRR.Tests
             Assert.Equal(10, frames.Length);
             for (int i = 0; i < frames.Length; i++)
             {
-                Assert.Equal(":6510" + (0x8F00 + 8 * i).ToString("X4") + "000808", frames[i].Substring(0, 15));
+                Assert.Equal(":6510" + (0x8F00 + 8 * i).ToString("X4") + "000810", frames[i].Substring(0, 15));
                 Assert.Equal(data.Substring(32 * i, 32), frames[i].Substring(15, 32));
                 Assert.Equal(ChecksumCalculator.CalculateChecksum(frames[i].Substring(1, 46)), frames[i].Substring(47));
             }

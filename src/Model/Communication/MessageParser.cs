@@ -72,13 +72,13 @@ namespace HRR.Model.Communication
                         if (requests == requestAmount - 1)
                         {
                             completeMessages[requests] = @":" + DeviceId + WriteMultipleCommand + address +
-                                                        remainder.ToString("X4") + remainder.ToString("X2") + data.Substring(index,remainder*4);
+                                                        remainder.ToString("X4") + (remainder * 2).ToString("X2") + data.Substring(index,remainder*4);
 
                         }
                         else
                         {
                             completeMessages[requests] = @":" + DeviceId + WriteMultipleCommand + address +
-                                                         PacketSize.ToString("X4") + PacketSize.ToString("X2") + data.Substring(index,32);
+                                                         PacketSize.ToString("X4") + (PacketSize * 2).ToString("X2") + data.Substring(index,32);
                             index += 32;
                             address = GetNextAdress(address, PacketSize);
                         }
