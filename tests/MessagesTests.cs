@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using HRR.Model.Communication;
 using Xunit;
 
@@ -23,6 +24,38 @@ namespace HRR.Tests
             Assert.Equal(2, messages.Requests.Count);
             messages.LoadRequests();
             Assert.Empty(messages.Requests);
+        }
+
+        [Fact]
+        public void StaticRequestRemovedAndAddedAgainBeforeTheNextLoadStaysPolled()
+        {
+            var messages = new Messages();
+            messages.AddStaticRequest(Request.RequestType.ReadReceivedCustomerCommunication);
+            messages.LoadRequests();
+
+            messages.RemoveStaticRequest(Request.RequestType.ReadReceivedCustomerCommunication);
+            messages.AddStaticRequest(Request.RequestType.ReadReceivedCustomerCommunication);
+            messages.LoadRequests();
+
+            Assert.Equal(6, messages.Requests.Count);
+        }
+
+        [Fact]
+        public async Task RequestsAddedWhileACycleLoadsThemAreAllLoadedOnce()
+        {
+            var messages = new Messages();
+            var adding = Task.Run(() =>
+            {
+                for (int i = 0; i < 100000; i++)
+                    messages.AddDynamicRequest(Request.RequestType.SetOperationRequest, "0001");
+            });
+            while (!adding.IsCompleted)
+                messages.LoadRequests();
+
+            await adding;
+            messages.LoadRequests();
+
+            Assert.Equal(100000, messages.Requests.Count);
         }
 
         [Fact]

@@ -35,31 +35,27 @@ namespace HRR.Model.Communication
             GenerateReadRequests();
         }
 
-        private bool Writing { get; set; }
-
         /// <summary>
         /// Called before each communication cycle. Pending removals are applied first, then
-        /// buffered messages are moved over unless an Add method is mid-way through enqueuing.
+        /// buffered messages are moved over once no Add or Remove method holds the buffer.
         /// </summary>
         public void LoadRequests()
         {
-            foreach(var type in RemovableStaticRequests)
+            lock (BufferedRequests)
             {
-                // Removes every message of that type, so a static request split into several
-                // messages goes away as a whole.
-                Requests.RemoveAll(message => message.Type == type);
-            }
+                foreach (var type in RemovableStaticRequests)
+                {
+                    // Removes every message of that type, so a static request split into several
+                    // messages goes away as a whole.
+                    Requests.RemoveAll(message => message.Type == type);
+                }
 
-            RemovableStaticRequests.Clear();
+                RemovableStaticRequests.Clear();
 
-            // While an Add method is enqueuing, the buffer stays where it is; its contents are
-            // picked up on a later call.
-            if (Writing)
-                return;
-
-            while (BufferedRequests.Count != 0)
-            {
-                Requests.Add(BufferedRequests.Dequeue());
+                while (BufferedRequests.Count != 0)
+                {
+                    Requests.Add(BufferedRequests.Dequeue());
+                }
             }
         }
         /// <summary>
@@ -68,27 +64,30 @@ namespace HRR.Model.Communication
         /// </summary>
         public void AddStaticRequest(Request.RequestType type)
         {
-            Writing = true;
-
-            // If the static request is already in the list, it should not be added
-            if (!Requests.Exists(message => message.Type == type))
+            lock (BufferedRequests)
             {
-                foreach (string request in readRequests[type])
+                // If the static request is already in the list, it should not be added; a pending
+                // removal of it is withdrawn instead, so that it stays in the list
+                if (!RemovableStaticRequests.Remove(type) && !Requests.Exists(message => message.Type == type))
                 {
-                    BufferedRequests.Enqueue(new Message
+                    foreach (string request in readRequests[type])
                     {
-                        Type = type,
-                        Content = request,
-                        Static = true,
-                    });
+                        BufferedRequests.Enqueue(new Message
+                        {
+                            Type = type,
+                            Content = request,
+                            Static = true,
+                        });
+                    }
                 }
             }
-
-            Writing = false;
         }
         public void RemoveStaticRequest(Request.RequestType type)
         {
-            RemovableStaticRequests.Add(type);
+            lock (BufferedRequests)
+            {
+                RemovableStaticRequests.Add(type);
+            }
         }
         /// <summary>
         /// Dynamic messages are not flagged Static. Reads reuse the prebuilt messages; writes are
@@ -96,8 +95,6 @@ namespace HRR.Model.Communication
         /// </summary>
         public void AddDynamicRequest(Request.RequestType type, string content = "")
         {
-            Writing = true;
-
             string[] requestsToBeAdded;
 
             if (Request.RequestRegisterOperations[type] == MessageParser.RegisterOperations.ReadMultiple)
@@ -109,17 +106,18 @@ namespace HRR.Model.Communication
                 requestsToBeAdded = MessageParser.BuildRequests(Request.RequestRegisterOperations[type], Request.RequestAddresses[type], Request.RequestRegisterSize[type], content);
             }
 
-            foreach (string request in requestsToBeAdded)
+            lock (BufferedRequests)
             {
-                BufferedRequests.Enqueue(new Message
+                foreach (string request in requestsToBeAdded)
                 {
-                    Type = type,
-                    Content = request,
-                    Static = false,
-                });
+                    BufferedRequests.Enqueue(new Message
+                    {
+                        Type = type,
+                        Content = request,
+                        Static = false,
+                    });
+                }
             }
-
-            Writing = false;
         }
 
         /// <summary>
