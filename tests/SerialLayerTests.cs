@@ -192,6 +192,38 @@ namespace HRR.Tests
             hrrCommunication.SerialPort.Close();
         }
 
+        [Fact]
+        public void ReadWhoseRepliesKeepHavingTheWrongLengthGivesAnErroneousResponse()
+        {
+            // Here the test is the unit: each of the ping's seven tries is answered with two
+            // registers where one was asked for.
+            var unit = lines.Start("COM8", "STDIO");
+            var hrrCommunication = new HrrCommunication(new CustomSerialPort("COM8"));
+            unit.StandardInput.Write(string.Concat(Enumerable.Repeat(":6504040000000093\r\n", 7)));
+            unit.StandardInput.Flush();
+
+            var response = hrrCommunication.Communicate(MessageParser.BuildRequests(MessageParser.RegisterOperations.ReadMultiple, "8667", 1)[0], true);
+
+            Assert.StartsWith(SerialCommunication.ErroneousResponse, response);
+            hrrCommunication.SerialPort.Close();
+        }
+
+        [Fact]
+        public void ExceptionReplyToAWriteMultipleGivesTheErroneousRequestText()
+        {
+            // Here the test is the unit: it refuses the write with exception code 02.
+            var unit = lines.Start("COM8", "STDIO");
+            var hrrCommunication = new HrrCommunication(new CustomSerialPort("COM8"));
+            unit.StandardInput.Write(":65900209\r\n");
+            unit.StandardInput.Flush();
+
+            var response = hrrCommunication.Communicate(MessageParser.BuildRequests(MessageParser.RegisterOperations.WriteMultiple, "8F00", 1, "0A28")[0]);
+
+            Assert.StartsWith(SerialCommunication.ErroneousResponse, response);
+            Assert.Contains(Constant(typeof(HrrCommunication), "RequestError"), response);
+            hrrCommunication.SerialPort.Close();
+        }
+
         private static async Task<ChillerConnectionCompletedEventArgs> AutomaticallyConnect(params string[] captions)
         {
             var searcher = new ChillerSearcher();

@@ -11,6 +11,7 @@ namespace HRR.Model.Communication
     {
         private const string DeviceId = "65";
         private const string ErrorFunctionCode = "8";
+        private const string WriteMultipleErrorFunctionCode = "9";
         private const string ChecksumError = "CRC Error   ";
         private const string RequestError = "Erroneous Request   ";
 
@@ -79,9 +80,9 @@ namespace HRR.Model.Communication
                 return ErroneousResponse + "    Wrong Start" + "    Message:    " + response;
             }
 
-            // An "8" right after the device id marks an error reply, and its checksum is not
-            // checked.
-            if (response.StartsWith(@":" + DeviceId + ErrorFunctionCode))
+            // An "8" right after the device id, or a "9" for a write-multiple request, marks an
+            // error reply, and its checksum is not checked.
+            if (response.StartsWith(@":" + DeviceId + ErrorFunctionCode) || response.StartsWith(@":" + DeviceId + WriteMultipleErrorFunctionCode))
             {
                 return ErroneousResponse + " " + RequestError + "    Message:    " + response;
             }

@@ -93,12 +93,14 @@ namespace HRR.Model.Communication
                 uint expectedWriteResponseLength = (uint)(9) + Convert.ToUInt32(request.Substring(12, 1)) * 4; // 9 is the length of writeSingle, 7 + 2*(number of registers written)
                 if (checkedResponse.Length == expectedWriteResponseLength)
                     break;
-                response = "ErroneousResponse    Wrong response length";
+                // An error reply keeps its own text; a data reply of the wrong length is replaced.
+                if (!checkedResponse.StartsWith(ErroneousResponse))
+                    checkedResponse = "ErroneousResponse    Wrong response length";
             }
-            // If every attempt failed to produce an evaluated reply, the caller still receives an
-            // ErroneousResponse string, never an empty one.
+            // If every attempt failed to produce an evaluated reply, the caller receives the last
+            // attempt's ErroneousResponse string, never an empty one.
             if (checkedResponse == "")
-                checkedResponse = "ErroneousResponse    IOException    " + Localization.GetLocalizedValue("Reconnection");
+                checkedResponse = response;
             return checkedResponse;
         }
         #endregion
