@@ -55,7 +55,7 @@ namespace HRR.Model.Communication
         {
             if (disposing && Container != null)
             {
-                Container.Dispose();
+                Container.Remove(this);
             }
 
             try
