@@ -77,9 +77,10 @@ namespace HRR.Model
 
         private void OnComPortsFetched(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Raised on the worker's completion, then the worker is disposed.
+            // Raised on the worker's completion, then that worker is disposed, not one a listener
+            // started meanwhile.
             this.ComPortsFetched?.Invoke(this, new EventArgs());
-            this.comPortFetcher.Dispose();
+            ((BackgroundWorker)sender).Dispose();
         }
     }
 }
