@@ -46,9 +46,9 @@ namespace HRR.Model.Communication
         /// <returns> the response from the controller </returns>
         public string Communicate(string request, bool pinging = false)
         {
-            // Characters 3 and 4 are taken as the function code; "04" marks a write, whose reply
+            // Characters 3 and 4 are taken as the function code; "04" marks a read, whose reply
             // length is also checked.
-            bool writingRequest = request.Substring(3, 2) == "04";
+            bool readingRequest = request.Substring(3, 2) == "04";
             var response = "";
             var checkedResponse = "";
             for (int i = 0; i < MaxTimeouts; i++)
@@ -85,13 +85,13 @@ namespace HRR.Model.Communication
                 if (checkedResponse.Contains("Wrong"))
                     continue;
 
-                if (!writingRequest)
+                if (!readingRequest)
                     break;
 
-                // Character 12 is taken as a single digit giving the number of registers written.
+                // Character 12 is taken as a single digit giving the number of registers read.
                 // Example: a digit 2 gives 9 + 2*4 = 17 characters expected.
-                uint expectedWriteResponseLength = 9 + Convert.ToUInt32(request.Substring(12, 1)) * 4; // 9 is the length of writeSingle, 7 + 2*(number of registers written)
-                if (checkedResponse.Length == expectedWriteResponseLength)
+                uint expectedReadResponseLength = 9 + Convert.ToUInt32(request.Substring(12, 1)) * 4; // 9 is the length of writeSingle, 7 + 2*(number of registers written)
+                if (checkedResponse.Length == expectedReadResponseLength)
                     break;
                 // An error reply keeps its own text; a data reply of the wrong length is replaced.
                 if (!checkedResponse.StartsWith(ErroneousResponse))
