@@ -28,13 +28,13 @@ namespace HRR.Model.Communication
         /// </summary>
         public static string[] BuildRequests(RegisterOperations registerOperation, string address, int registerAmount, string data = "")
         {
-            var requestAmount = registerAmount / 8;
-            var remainder = 8;
+            var requestAmount = registerAmount / PacketSize;
+            var remainder = PacketSize;
 
-            if (registerAmount % 8 != 0)
+            if (registerAmount % PacketSize != 0)
             {
                 requestAmount++;
-                remainder = registerAmount % 8; 
+                remainder = registerAmount % PacketSize; 
             }
 
             var completeMessages = new string[requestAmount];
