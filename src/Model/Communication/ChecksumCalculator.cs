@@ -24,7 +24,7 @@ namespace HRR.Model.Communication
             {
                 checksum = 100;
             }
-            return checksum.ToString("X2"); ;
+            return checksum.ToString("X2");
         }
     }
 }
