@@ -14,12 +14,12 @@ namespace HRR.Model.Communication
         private readonly Action OnCommunicationCompletedAction;
         private readonly IProvideMessages messages;
 
-        public AsyncSerialWorker(BackgroundWorker backgroundWorker, HrrCommunication hrrCommunication, IProvideMessages messages, Action OnCommunicationCompleted)
+        public AsyncSerialWorker(BackgroundWorker backgroundWorker, HrrCommunication hrrCommunication, IProvideMessages messages, Action onCommunicationCompleted)
         {
             this.backgroundWorker = backgroundWorker;
             this.hrrCommunication = hrrCommunication;
             this.messages = messages;
-            this.OnCommunicationCompletedAction = OnCommunicationCompleted;
+            this.OnCommunicationCompletedAction = onCommunicationCompleted;
 
             backgroundWorker.DoWork += Communicate;
             backgroundWorker.RunWorkerCompleted += this.OnCommunicationCompleted;
