@@ -12,11 +12,11 @@ namespace HRR.Model.Communication
         /// Initializes a new <see cref="SerialMessenger"/> class instance
         /// </summary>
         /// <param name="hrrCommunication"> A class that provides the serial port objects and the default port</param>
-        /// <param name="responses"> Holds both the requests and the responses between communication cycles</param>
-        public SerialMessenger(HrrCommunication hrrCommunication, IProvideMessages responses)
+        /// <param name="messages"> Holds both the requests and the responses between communication cycles</param>
+        public SerialMessenger(HrrCommunication hrrCommunication, IProvideMessages messages)
         {
             this.hrrCommunication = hrrCommunication;
-            this.responses = responses;
+            this.messages = messages;
             OnCommunicationCompletedAction = OnCommunicationCompleted;
         }
         public event EventHandler<CommunicationErrorEventArgs> CommunicationErrorOccured;
@@ -27,10 +27,10 @@ namespace HRR.Model.Communication
         /// </summary>
         public void InitiateCommunication()
         {
-            responses.LoadRequests();
+            messages.LoadRequests();
             // The worker instance is not kept; completion comes back only through
             // OnCommunicationCompletedAction.
-            new AsyncSerialWorker(new BackgroundWorker(), hrrCommunication, responses, OnCommunicationCompletedAction);
+            new AsyncSerialWorker(new BackgroundWorker(), hrrCommunication, messages, OnCommunicationCompletedAction);
         }
         public void ClosePort()
         {
@@ -43,7 +43,7 @@ namespace HRR.Model.Communication
         #endregion
 
         #region Private members
-        private readonly IProvideMessages responses;
+        private readonly IProvideMessages messages;
         private readonly Action OnCommunicationCompletedAction;
         private readonly HrrCommunication hrrCommunication;
         #endregion
@@ -54,17 +54,17 @@ namespace HRR.Model.Communication
         /// </summary>
         private void OnCommunicationCompleted()
         {
-            if (responses.Responses.Count == 0)
+            if (messages.Responses.Count == 0)
             {
                 ResponsesReceived?.Invoke(this, new EventArgs());
                 return;
             }
-            if (responses.Responses[0].Type == Request.RequestType.Error)
+            if (messages.Responses[0].Type == Request.RequestType.Error)
             {
-                CommunicationErrorOccured?.Invoke(this, new CommunicationErrorEventArgs(responses.Responses[0].Content));
+                CommunicationErrorOccured?.Invoke(this, new CommunicationErrorEventArgs(messages.Responses[0].Content));
                 return;
             }
-            responses.ParseResponses();
+            messages.ParseResponses();
             ResponsesReceived?.Invoke(this, new EventArgs());
         }
     }
