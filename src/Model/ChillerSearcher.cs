@@ -11,7 +11,7 @@ namespace HRR.Model
         private const string PingMessage = "0486670001";
         private const int PowerSupply100 = 100;
         private const int PowerSupply200 = 200;
-        private const int PowerSupplyRegisterLength = 9;
+        private const int PowerSupplyStartIndex = 9;
         private const int HexadecimalBase = 16;
 
         private bool chillerFound;
@@ -143,8 +143,8 @@ namespace HRR.Model
                 // The first Substring call only throws when the reply is shorter than 11
                 // characters; a short or empty reply falls to the catch and counts as no
                 // power-supply match.
-                response.Substring(ChillerSearcher.PowerSupplyRegisterLength, 2);
-                powerSupply = Convert.ToInt16(response.Substring(ChillerSearcher.PowerSupplyRegisterLength, 2), ChillerSearcher.HexadecimalBase);
+                response.Substring(ChillerSearcher.PowerSupplyStartIndex, 2);
+                powerSupply = Convert.ToInt16(response.Substring(ChillerSearcher.PowerSupplyStartIndex, 2), ChillerSearcher.HexadecimalBase);
                 // These three characters overlap the two read as power supply, so a reply can
                 // match the status value 400 even when the power-supply value is neither 100 nor
                 // 200. Bit 10 is the water-cooled flag, so only bits 0-9 hold the supply.
