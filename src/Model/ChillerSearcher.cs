@@ -143,7 +143,6 @@ namespace HRR.Model
                 // The first Substring call only throws when the reply is shorter than 11
                 // characters; a short or empty reply falls to the catch and counts as no
                 // power-supply match.
-                response.Substring(ChillerSearcher.PowerSupplyStartIndex, 2);
                 powerSupply = Convert.ToInt16(response.Substring(ChillerSearcher.PowerSupplyStartIndex, 2), ChillerSearcher.HexadecimalBase);
                 // These three characters overlap the two read as power supply, so a reply can
                 // match the status value 400 even when the power-supply value is neither 100 nor
