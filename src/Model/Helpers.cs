@@ -121,7 +121,7 @@ namespace HRR.Model
             var result = new bool[BitsInRegister];
             // Convert.ToInt16 accepts "8000" to "FFFF" as negative values. Shifting the
             // sign-extended int still yields the right low 16 bits.
-            var number = Convert.ToInt16(register, BitsInRegister);
+            var number = Convert.ToInt16(register, 16);
 
             for (var i = 0; i < BitsInRegister; i++)
             {
@@ -236,7 +236,7 @@ namespace HRR.Model
         public static bool[] ParseRegisterState(string response)
         {
             var result = new bool[BitsInRegister];
-            var bitMap = Convert.ToInt16(response, BitsInRegister);
+            var bitMap = Convert.ToInt16(response, 16);
 
             for (var i = 0; i < BitsInRegister; i++)
             {
