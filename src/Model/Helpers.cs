@@ -142,15 +142,13 @@ namespace HRR.Model
         /// </summary>
         public static int ResetBits(int[] indices, int input)
         {
-            var result = input;
             var number = 0;
             foreach (var bit in indices)
             {
                 number += (int)Math.Pow(2, bit);
             }
             number = ~number;
-            result = number & result;
-            return result;
+            return number & input;
         }
 
         /// <summary>
