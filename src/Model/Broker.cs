@@ -416,9 +416,9 @@ namespace HRR.Model
                 case RequestType.ReadSettings:
                     this.shell.Chiller.Settings.RawSettings = response.Content;
                     this.shell.Chiller.OperationTimes.DiFilterMaintenanceTime =
-                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[35], 16);
+                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[(int)SettingConstants.Setting.MentDiTm], 16);
                     this.shell.Chiller.OperationTimes.DustFilterMaintenanceTime =
-                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[34], 16);
+                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[(int)SettingConstants.Setting.MentFilterTm], 16);
                     this.shell.Chiller.Alarms.UpdateAlarmConfiguration(this.shell.Chiller.Settings.ProcessedSettings);
 
                     if (this.readingSettings == true)

@@ -300,8 +300,8 @@ namespace HRR.Model.Chiller
         {
             // Settings indices 50 and 51 give alarm flags 0–15 and 16–31, 32 in total to match the
             // other alarm tables.
-            var truthTable48thRegister = Helpers.RegisterToTruthTable(ReadSettings[50]);
-            var truthTable49thRegister = Helpers.RegisterToTruthTable(ReadSettings[51]);
+            var truthTable48thRegister = Helpers.RegisterToTruthTable(ReadSettings[(int)SettingConstants.Setting.CriticalAlarmBehaviour1To16]);
+            var truthTable49thRegister = Helpers.RegisterToTruthTable(ReadSettings[(int)SettingConstants.Setting.CriticalAlarmBehaviour17To32]);
             AlarmsStoppingOperation = truthTable48thRegister.Concat(truthTable49thRegister).ToArray();
         }
     }

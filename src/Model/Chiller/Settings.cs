@@ -26,7 +26,7 @@ namespace HRR.Model.Chiller
         /// <summary>
         /// Bit 0 of setting register 54 decides RTU; an odd value means true.
         /// </summary>
-        public bool IsRtu => Convert.ToInt16(ProcessedSettings[54], 16) % 2 == 0 ? false : true;
+        public bool IsRtu => Convert.ToInt16(ProcessedSettings[(int)SettingConstants.Setting.CommSet], 16) % 2 == 0 ? false : true;
 
         public string RawSettings
         {
