@@ -300,9 +300,9 @@ namespace HRR.Model.Chiller
         {
             // Settings indices 50 and 51 give alarm flags 0–15 and 16–31, 32 in total to match the
             // other alarm tables.
-            var truthTable48thRegister = Helpers.RegisterToTruthTable(ReadSettings[(int)SettingConstants.Setting.CriticalAlarmBehaviour1To16]);
-            var truthTable49thRegister = Helpers.RegisterToTruthTable(ReadSettings[(int)SettingConstants.Setting.CriticalAlarmBehaviour17To32]);
-            AlarmsStoppingOperation = truthTable48thRegister.Concat(truthTable49thRegister).ToArray();
+            var stoppingAlarms1To16 = Helpers.RegisterToTruthTable(ReadSettings[(int)SettingConstants.Setting.CriticalAlarmBehaviour1To16]);
+            var stoppingAlarms17To32 = Helpers.RegisterToTruthTable(ReadSettings[(int)SettingConstants.Setting.CriticalAlarmBehaviour17To32]);
+            AlarmsStoppingOperation = stoppingAlarms1To16.Concat(stoppingAlarms17To32).ToArray();
         }
     }
 }
