@@ -388,7 +388,7 @@ namespace HRR.Model
                     break;
                 case RequestType.ReadDiValue:
                     double diValue =
-                        Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / 10;
+                        Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / HrrConstants.DiDivisor;
                     this.shell.Chiller.ProcessData.DiValue =
                         diValue.ToString("F1", CultureInfo.InvariantCulture);
                     break;
@@ -397,7 +397,7 @@ namespace HRR.Model
                     break;
                 case RequestType.ReadSetTemperature:
                     this.shell.Chiller.Settings.SetTemperature =
-                        (Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / 100).ToString("N1", CultureInfo.InvariantCulture);
+                        (Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / HrrConstants.TemperatureDivisor).ToString("N1", CultureInfo.InvariantCulture);
                     break;
                 case RequestType.ReadOperationStatus:
                     this.shell.Chiller.OperationStatus.RawOperationStatus = response.Content;
