@@ -481,11 +481,6 @@ namespace HRR.Model
                     break;
                 case RequestType.ReadSentCustomerCommunication:
                     this.shell.Chiller.CustomerCommunication.ParseSent(response.Content, this.shell.Chiller.Settings.IsRtu);
-                    if (this.subViewModelName == "CustomerCommunication")
-                    {
-                        var test = this.shell.CurrentViewModel;
-                    }
-
                     break;
                 case RequestType.SetReadAlarmRecord:
                     this.shell.Chiller.Alarms.ParseSelectedAlarm(response.Content);
