@@ -11,7 +11,7 @@ namespace HRR.Model.Chiller
         /// <summary>
         /// Starts with room for 4096 samples, the size at which AddPoints begins trimming.
         /// </summary>
-        public List<double> Time { get; private set; } = new List<double>(4096);
+        public List<double> Time { get; private set; } = new List<double>(ProcessData.MaximumDataPoints);
 
         public ProcessDataContainer()
         {
@@ -35,7 +35,7 @@ namespace HRR.Model.Chiller
             Time.Add(time);
             Table.Rows.Add(ProcessData.StartTime.AddSeconds(time).ToOADate(), setTemperature, inletTemperature, outletTemperature, outletPressure, flowRate, heatLoad, di);
 
-            if (time > 4096 && !processed)
+            if (time > ProcessData.MaximumDataPoints && !processed)
             {
                 Table.Rows.RemoveAt(0);
                 Time.RemoveAt(0);
