@@ -178,12 +178,12 @@ namespace HRR.Model.Chiller
         {
             if (!zeroTimeValue && time == 0)
             {
-                string time = StartTime.ToShortDateString() + "    " + StartTime.ToLongTimeString();
+                string startTimeText = StartTime.ToShortDateString() + "    " + StartTime.ToLongTimeString();
                 fileHeader = "Product Number:;" + type.ProductNumber +
                      ";;Serial Number:;" + type.SerialNumber +
                      ";;Firmware Version:;" + type.FirmwareVersion;
 
-                LogFileWriter.WriteHeader(time, fileHeader, type.DiSensor, type.NotZorZ1Type);
+                LogFileWriter.WriteHeader(startTimeText, fileHeader, type.DiSensor, type.NotZorZ1Type);
                 zeroTimeValue = true;
                 return true;
             }
