@@ -313,28 +313,28 @@ namespace HRR.Model.Chiller
             return ThreadTypes.NIL;
         }
 
-        private string GetOptions(bool[] register, bool[] register2)
+        private string GetOptions(bool[] boolRegister8668, bool[] boolRegister8669)
         {
             // The order of the appends sets the order of the letters in the product number.
             string options = "";
 
-            if (register[(int)Register8668.D])
+            if (boolRegister8668[(int)Register8668.D])
                 options += Register8668.D.ToString();
-            if (register[(int)Register8668.M])
+            if (boolRegister8668[(int)Register8668.M])
                 options += Register8668.M.ToString();
-            if (register[(int)Register8668.T])
+            if (boolRegister8668[(int)Register8668.T])
                 options += Register8668.T.ToString();
-            if (register2[8])
+            if (boolRegister8669[8])
                 options += "T1";
-            if (register2[9])
+            if (boolRegister8669[9])
                 options += "T2";
-            if (register[(int)Register8668.U])
+            if (boolRegister8668[(int)Register8668.U])
                 options += Register8668.U.ToString();
-            if (register[4])
+            if (boolRegister8668[4])
                 options += "Y";
-            if (register2[0])
+            if (boolRegister8669[0])
                 options += "Z";
-            if (register2[1])
+            if (boolRegister8669[1])
                 options += "Z1";
             return options;
         }
