@@ -264,8 +264,8 @@ namespace HRR.Model.Chiller
                 // Two ASCII letters from register 2 and a three-digit number from register 3, e.g.
                 // 0x4142 and 0x0007 give "AB007".
                 return
-                     ((char)Convert.ToInt16(splitChillerVersion[2].ToString().Substring(0, 2), 16)).ToString() +
-                     ((char)Convert.ToInt16(splitChillerVersion[2].ToString().Substring(2, 2), 16)).ToString() +
+                     ((char)Convert.ToInt16(splitChillerVersion[2].Substring(0, 2), 16)).ToString() +
+                     ((char)Convert.ToInt16(splitChillerVersion[2].Substring(2, 2), 16)).ToString() +
                      Convert.ToInt16(splitChillerVersion[3], 16).ToString("D3");
             }
         }
