@@ -175,10 +175,10 @@ namespace HRR.Model.Chiller
 
         private void OnLanguageChanged(object sender, EventArgs e)
         {
-            string tempString = Communication;
+            string previousCommunication = Communication;
             // Assumes Communication starts with a 4-character code, as ParseOperationStatus builds
             // it; a shorter string throws here.
-            Communication = tempString.Substring(0, 4) + "  " + ViewModel.Localization.GetLocalizedValue("CommunicationStatusCode" + tempString.Substring(0, 4));
+            Communication = previousCommunication.Substring(0, 4) + "  " + ViewModel.Localization.GetLocalizedValue("CommunicationStatusCode" + previousCommunication.Substring(0, 4));
         }
     }
 }
