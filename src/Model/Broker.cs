@@ -388,7 +388,7 @@ namespace HRR.Model
                     break;
                 case RequestType.ReadDiValue:
                     double diValue =
-                        Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / 10;
+                        Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / HrrConstants.DiDivisor;
                     this.shell.Chiller.ProcessData.DiValue =
                         diValue.ToString("F1", CultureInfo.InvariantCulture);
                     break;
@@ -397,7 +397,7 @@ namespace HRR.Model
                     break;
                 case RequestType.ReadSetTemperature:
                     this.shell.Chiller.Settings.SetTemperature =
-                        (Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / 100).ToString("N1", CultureInfo.InvariantCulture);
+                        (Convert.ToDouble(Convert.ToInt16(response.Content, 16)) / HrrConstants.TemperatureDivisor).ToString("N1", CultureInfo.InvariantCulture);
                     break;
                 case RequestType.ReadOperationStatus:
                     this.shell.Chiller.OperationStatus.RawOperationStatus = response.Content;
@@ -416,9 +416,9 @@ namespace HRR.Model
                 case RequestType.ReadSettings:
                     this.shell.Chiller.Settings.RawSettings = response.Content;
                     this.shell.Chiller.OperationTimes.DiFilterMaintenanceTime =
-                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[35], 16);
+                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[(int)SettingConstants.Setting.MentDiTm], 16);
                     this.shell.Chiller.OperationTimes.DustFilterMaintenanceTime =
-                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[34], 16);
+                        Convert.ToUInt16(this.shell.Chiller.Settings.ProcessedSettings[(int)SettingConstants.Setting.MentFilterTm], 16);
                     this.shell.Chiller.Alarms.UpdateAlarmConfiguration(this.shell.Chiller.Settings.ProcessedSettings);
 
                     if (this.readingSettings == true)
@@ -481,11 +481,6 @@ namespace HRR.Model
                     break;
                 case RequestType.ReadSentCustomerCommunication:
                     this.shell.Chiller.CustomerCommunication.ParseSent(response.Content, this.shell.Chiller.Settings.IsRtu);
-                    if (this.subViewModelName == "CustomerCommunication")
-                    {
-                        var test = this.shell.CurrentViewModel;
-                    }
-
                     break;
                 case RequestType.SetReadAlarmRecord:
                     this.shell.Chiller.Alarms.ParseSelectedAlarm(response.Content);
