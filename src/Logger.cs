@@ -34,17 +34,17 @@ namespace HRR
 
         private static void Load()
         {
-            var Fileads = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\log.txt";
+            var logFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\log.txt";
             try
             {
-                File.Delete(Fileads);
+                File.Delete(logFilePath);
             }
             catch { }
 
             try
             {
                 // FileShare.Read lets other tools read the log while the app still holds it open.
-                fileStream = new FileStream(Fileads, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
+                fileStream = new FileStream(logFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
                 streamWriter = new StreamWriter(fileStream);
                 // AutoFlush writes each line straight away, so entries survive a crash that skips
                 // Close.
