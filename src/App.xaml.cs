@@ -35,13 +35,13 @@ namespace HRR
 
             // Satellite resource assemblies are not embedded, so they fall back to normal probing.
             if (name.EndsWith("_resources")) return null;
-            var theService = new ResourceManager(this.GetType().Namespace + ".Properties.Resources", Assembly.GetExecutingAssembly());
+            var resourceManager = new ResourceManager(this.GetType().Namespace + ".Properties.Resources", Assembly.GetExecutingAssembly());
             // An assembly that is not embedded, or a build without the resources, also falls back
             // to normal probing.
             byte[] bytes;
             try
             {
-                bytes = (byte[])theService.GetObject(name);
+                bytes = (byte[])resourceManager.GetObject(name);
             }
             catch (MissingManifestResourceException)
             {
