@@ -174,7 +174,7 @@ namespace HRR.Model.FileOperation
         private string CreateDumpFile(string fileName)
         {
             Exception exception;
-            var randomPrefix = 1;
+            var retryPrefix = 1;
             var tries = 0;
             do
             {
@@ -189,7 +189,7 @@ namespace HRR.Model.FileOperation
                 catch (Exception e)
                 {
                     exception = e;
-                    fileName = randomPrefix.ToString() + fileName;
+                    fileName = retryPrefix.ToString() + fileName;
                 }
             } while (exception != null && ++tries < 10);
             throw exception;
