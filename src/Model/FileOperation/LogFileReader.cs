@@ -346,8 +346,8 @@ namespace HRR.Model.FileOperation
             {
                 line = reader.ReadLine();
                 if (line == null) break;
-                var time = ExtractTime(line);
-                if (time >= minimum-1) break;
+                var timestamp = ExtractTime(line);
+                if (timestamp >= minimum-1) break;
             }
 
             try
@@ -358,8 +358,8 @@ namespace HRR.Model.FileOperation
                 {
                     line = reader.ReadLine();
                     if (line == null) break;
-                    var time = ExtractTime(line);
-                    if (time > maximum) break;
+                    var timestamp = ExtractTime(line);
+                    if (timestamp > maximum) break;
                     AddDataSet(line);
                 }
             }
