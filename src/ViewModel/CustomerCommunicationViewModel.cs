@@ -74,7 +74,7 @@ namespace HRR.ViewModel
                 string received = Shell.Chiller.CustomerCommunication.ReceivedWithoutTime;
                 string sent = Shell.Chiller.CustomerCommunication.SentWithoutTime;
                 string status = Shell.Chiller.OperationStatus.Communication;
-                string alarms = ExtractNewAlarms(Shell.Chiller.Alarms.AlarmTable);
+                string alarms = ListActiveAlarms(Shell.Chiller.Alarms.AlarmTable);
                 string log = "";
                 // The de-DE culture fixes the time format no matter what culture the machine uses.
                 string time = DateTime.Now.ToString("HH:mm:ss:ff", new CultureInfo("de-DE", false));
@@ -99,7 +99,7 @@ namespace HRR.ViewModel
                 previousReceived = Shell.Chiller.CustomerCommunication.ReceivedWithoutTime;
                 previousSent = Shell.Chiller.CustomerCommunication.SentWithoutTime;
                 previousStatus = Shell.Chiller.OperationStatus.Communication;
-                previousAlarms = ExtractNewAlarms(Shell.Chiller.Alarms.AlarmTable);
+                previousAlarms = ListActiveAlarms(Shell.Chiller.Alarms.AlarmTable);
                 previousLog = log;
             }
         }
@@ -108,16 +108,16 @@ namespace HRR.ViewModel
         /// Lists the indices of active alarms as "|i|" pieces, so alarms 2 and 5 give "|2||5|".
         /// With no active alarm the result is empty.
         /// </summary>
-        private string ExtractNewAlarms(bool[] newAlarmTable)
+        private string ListActiveAlarms(bool[] alarmTable)
         {
-            string New = "";
-            if (newAlarmTable.Contains(true))
+            string activeAlarms = "";
+            if (alarmTable.Contains(true))
             {
-                for (int i = 0; i < newAlarmTable.Count(); i++)
+                for (int i = 0; i < alarmTable.Count(); i++)
                 {
-                    if (newAlarmTable[i]) New += "|" + i + "|";
+                    if (alarmTable[i]) activeAlarms += "|" + i + "|";
                 }
-                return New;
+                return activeAlarms;
             }
             return "";
         }
