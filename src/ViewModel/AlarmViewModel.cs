@@ -171,8 +171,8 @@ namespace HRR.ViewModel
         {
             if (userSelection != 0)
             {
-                AlarmDetail = Shell.Chiller.Alarms.Records[Convert.ToInt16(userSelection) - 1].DetailedContent;
-                AlarmDescription = GetAlarmDescription(Shell.Chiller.Alarms.Records[Convert.ToInt16(userSelection) - 1].Code);
+                AlarmDetail = Shell.Chiller.Alarms.Records[userSelection - 1].DetailedContent;
+                AlarmDescription = GetAlarmDescription(Shell.Chiller.Alarms.Records[userSelection - 1].Code);
             }
         }
     }
