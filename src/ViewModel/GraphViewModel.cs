@@ -1052,7 +1052,6 @@ namespace HRR.ViewModel
                     LegendItem legendItem = result.Object as LegendItem;
                     if (legendItem != null)
                     {
-                        legendItem = (LegendItem)result.Object;
                         Series series = chart.Series[legendItem.SeriesName];
 
                         visibleData[legendItem.SeriesName] = !visibleData[legendItem.SeriesName];
