@@ -825,7 +825,7 @@ namespace HRR.ViewModel
 					if(HrrConstants.ConversionDivisors[(int) setting] == 1)
 						WriteSettings[(int) setting] = Convert.ToInt16(result).ToString("X4");
 					else
-						WriteSettings[(int) setting] = Convert.ToInt16(Convert.ToDouble(result, CultureInfo.InvariantCulture) * (HrrConstants.ConversionDivisors[(int) setting])).ToString("X4");
+						WriteSettings[(int) setting] = Convert.ToInt16(result * (HrrConstants.ConversionDivisors[(int) setting])).ToString("X4");
 					return ValidBrush;
 				case ParsingMethod.Bits:
 					// Bits 4 and 5 are cleared and the DiType number is added. The addition only
