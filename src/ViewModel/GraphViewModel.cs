@@ -1308,7 +1308,7 @@ namespace HRR.ViewModel
 
                 // Convert.ToInt16 throws OverflowException outside ±327.67, so the validated
                 // limits must stay within that range.
-                UserSetting.WriteSettings[0] = Convert.ToInt16(temperature * 100).ToString("X4");
+                UserSetting.WriteSettings[(int)SettingConstants.Setting.TempSp] = Convert.ToInt16(temperature * 100).ToString("X4");
 
                 //floor temperature to 0.1
                 SetTemperatureInput = (Math.Floor(temperature * 10) / 10).ToString("F1", CultureInfo.InvariantCulture);
