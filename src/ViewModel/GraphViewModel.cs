@@ -1117,7 +1117,7 @@ namespace HRR.ViewModel
                                 chart.ChartAreas[0].AxisX.StripLines.RemoveAt(1);
                             }
 
-                            StripLine startingStripLine = new StripLine()
+                            StripLine stampStripLine = new StripLine()
                             {
                                 Interval = 0,
                                 IntervalOffset = firstSeries.Points[closest].XValue,
@@ -1128,7 +1128,7 @@ namespace HRR.ViewModel
                             };
 
                             chart.Annotations.Add(dataPointAnnotation);
-                            chart.ChartAreas[0].AxisX.StripLines.Add(startingStripLine);
+                            chart.ChartAreas[0].AxisX.StripLines.Add(stampStripLine);
 
                             chart.Update();
                             chart.UpdateAnnotations();
