@@ -523,14 +523,14 @@ namespace HRR.ViewModel
 		{
 			UserSettingConstants.UserSettingType type = (UserSettingConstants.UserSettingType) Enum.Parse(typeof(UserSettingConstants.UserSettingType), name);
 			
-			SettingConstants.Setting userSettingType;
+			SettingConstants.Setting setting;
 			if(UserSettingConstants.SettingsMap.ContainsKey(type))
-				userSettingType = UserSettingConstants.SettingsMap[type];
+				setting = UserSettingConstants.SettingsMap[type];
 			else
 			{
-				userSettingType = SettingConstants.Setting.TempSp;
+				setting = SettingConstants.Setting.TempSp;
 			}
-			string processedInput = ReadSettings[(int) userSettingType];
+			string processedInput = ReadSettings[(int) setting];
 		
 			switch (ParsingOutputMap[type])
 			{
@@ -539,18 +539,18 @@ namespace HRR.ViewModel
 					// example, "00FA" is 250, which gives "25.0" with divisor 10, and "FFF6" is
 					// -10, which gives "-1.0". Divisor 100 is still shown with one decimal, so
 					// 1234 shows as "12.3". An unknown divisor shows the raw hex.
-					switch (HrrConstants.ConversionDivisors[(int) userSettingType])
+					switch (HrrConstants.ConversionDivisors[(int) setting])
 					{
 						case 1:
 							return Convert.ToInt16(processedInput, 16).ToString();
 						case 10:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 100:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 1000:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N2", CultureInfo.InvariantCulture);
 						default:
 							return processedInput;
@@ -568,16 +568,16 @@ namespace HRR.ViewModel
 					
 				case ParsingMethod.Bits:
 					// Bits 4 and 5 are taken from the register and shown as their DiType name.
-					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(ReadSettings[(int) userSettingType], 16))).ToString();
+					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(ReadSettings[(int) setting], 16))).ToString();
 
 				case ParsingMethod.GetAlarm:
 					return GetAlarmBehaviour(Convert.ToInt16(Name.Remove(0, 14)));
 
 				case ParsingMethod.GetDi:
-					return GetDIState(userSettingType, processedInput);
+					return GetDIState(setting, processedInput);
 
 				case ParsingMethod.GetDo:
-					return GetDoState(userSettingType);
+					return GetDoState(setting);
 
 				default:
 					return "";
@@ -594,30 +594,30 @@ namespace HRR.ViewModel
 		{
 			UserSettingConstants.UserSettingType type = (UserSettingConstants.UserSettingType) Enum.Parse(typeof(UserSettingConstants.UserSettingType), Name);
 			
-			SettingConstants.Setting userSettingType;
+			SettingConstants.Setting setting;
 			if(UserSettingConstants.SettingsMap.ContainsKey(type))
-				userSettingType = UserSettingConstants.SettingsMap[type];
+				setting = UserSettingConstants.SettingsMap[type];
 			else
 			{
-				userSettingType = SettingConstants.Setting.TempSp;
+				setting = SettingConstants.Setting.TempSp;
 			}
-			string processedInput = FileInput[(int) userSettingType];
+			string processedInput = FileInput[(int) setting];
 		
 			switch (ParsingFileInputMap[type])
 			{
 				case ParsingMethod.None:
-					switch (HrrConstants.ConversionDivisors[(int) userSettingType])
+					switch (HrrConstants.ConversionDivisors[(int) setting])
 					{
 						case 1:
 							return Convert.ToInt16(processedInput, 16).ToString();
 						case 10:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 100:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 1000:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N2", CultureInfo.InvariantCulture);
 						default:
 							return processedInput;
@@ -630,16 +630,16 @@ namespace HRR.ViewModel
 					return EnumDictionary[type][Convert.ToInt16(processedInput, 16)];
 					
 				case ParsingMethod.Bits:
-					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(FileInput[(int) userSettingType], 16))).ToString();
+					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(FileInput[(int) setting], 16))).ToString();
 
 				case ParsingMethod.GetAlarm:
 					return GetAlarmBehaviour(Convert.ToInt16(Name.Remove(0, 14)), FileInput);
 
 				case ParsingMethod.GetDi:
-					return GetDIState(userSettingType, processedInput);
+					return GetDIState(setting, processedInput);
 
 				case ParsingMethod.GetDo:
-					return GetDoState(userSettingType, FileInput);
+					return GetDoState(setting, FileInput);
 				
 				case ParsingMethod.Skip:
 					return "SKIP";
