@@ -1165,12 +1165,12 @@ namespace HRR.ViewModel
 			}
 		}
 
-		private string GetDIState(Setting type, string input)
+		private string GetDIState(Setting type, string registerValue)
 		{
 			// Besides decoding the value, this forces the Alarm25 and Alarm26 enable flags to
 			// match. It also depends on the current Input of the DI setting, so the result can
 			// change after the user edits it.
-			bool[] diFunctionState = Helpers.ParseRegisterState(Convert.ToInt16(input, 16));
+			bool[] diFunctionState = Helpers.ParseRegisterState(Convert.ToInt16(registerValue, 16));
 			if (type == SettingConstants.Setting.DI1Sel)
 			{
 				if (!diFunctionState[4])
