@@ -831,11 +831,11 @@ namespace HRR.ViewModel
 					// Bits 4 and 5 are cleared and the DiType number is added. The addition only
 					// acts as a bitwise OR while that number fits inside the cleared bits.
 					// Enum.Parse throws on text that is not a DiType name.
-					int tempInt = Convert.ToInt16(WriteSettings[(int) setting], 16);
+					int registerValue = Convert.ToInt16(WriteSettings[(int) setting], 16);
 					int[] bits = new int[2] {4, 5};
 					short newValue = Convert.ToInt16(Enum.Parse(typeof(DiType), Input));
-					tempInt = Helpers.ResetBits(bits, tempInt);
-					WriteSettings[(int) setting] = (tempInt + newValue).ToString("X4");
+					registerValue = Helpers.ResetBits(bits, registerValue);
+					WriteSettings[(int) setting] = (registerValue + newValue).ToString("X4");
 					return ValidBrush;
 				case ParsingMethod.BitState:
 					//Used mainly for boolean values (int 0 or 1)
