@@ -939,8 +939,8 @@ namespace HRR.ViewModel
 		/// <param name="value"></param>
 		private void ValidateDigitalInputs(Setting type, string value)
 		{
-			int[] bits1 = new []{0,1,2,4};
-			int[] bits2 = new []{0,1,2,5};
+			int[] di1Bits = new []{0,1,2,4};
+			int[] di2Bits = new []{0,1,2,5};
 
 			// Both registers are seeded from the read values whenever either one is still unset,
 			// because the branches below edit both of them.
@@ -953,7 +953,7 @@ namespace HRR.ViewModel
 			//If Digital Input 1 Selection
 			if (type == SettingConstants.Setting.DI1Sel)
 			{
-				WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(bits1, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
+				WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(di1Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
 				// The field input is compared here, not the property; both hold the same text at
 				// this point.
 				if(input == DI1Sel.RUN.ToString())
@@ -962,7 +962,7 @@ namespace HRR.ViewModel
 					
 					UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input = SettingConstants.DI2Sel.STOP.ToString();
 				
-					WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(bits2, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
+					WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(di2Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
 					// The numeric value of DI2Sel.STOP is used as the bit position to set.
 					SetInputBit((int) Enum.Parse(typeof(SettingConstants.DI2Sel), SettingConstants.DI2Sel.STOP.ToString()), 1, (int) Setting.DI2Sel);
 					//sets run stop to stop
@@ -1015,7 +1015,7 @@ namespace HRR.ViewModel
 					    UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input == "")
 					{
 						UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input = "OFF";
-						WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(bits2, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
+						WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(di2Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
 					}
 				}
 
@@ -1023,7 +1023,7 @@ namespace HRR.ViewModel
 			//If Digital Input 2 Selection
 			if (type == SettingConstants.Setting.DI2Sel)
 			{
-				WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(bits2, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
+				WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(di2Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
 				
 				if(input == SettingConstants.DI2Sel.STOP.ToString())
 				{
@@ -1032,7 +1032,7 @@ namespace HRR.ViewModel
 					
 					UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input = SettingConstants.DI1Sel.RUN.ToString();
 				
-					WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(bits1, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
+					WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(di1Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
 					// The DI1Sel enum value of the text just forced to RUN is used as the bit
 					// position.
 					SetInputBit((int) Enum.Parse(typeof(SettingConstants.DI1Sel), UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input), 1, (int) Setting.DI1Sel);
@@ -1074,7 +1074,7 @@ namespace HRR.ViewModel
 						    UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input == "")
 						{
 							UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input = "OFF";
-							WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(bits1, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
+							WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(di1Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
 						}
 					}
 				}
