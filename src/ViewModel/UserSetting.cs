@@ -964,7 +964,7 @@ namespace HRR.ViewModel
 				
 					WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(di2Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
 					// The numeric value of DI2Sel.STOP is used as the bit position to set.
-					SetInputBit((int) Enum.Parse(typeof(SettingConstants.DI2Sel), SettingConstants.DI2Sel.STOP.ToString()), 1, (int) Setting.DI2Sel);
+					SetInputBit((int) SettingConstants.DI2Sel.STOP, 1, (int) Setting.DI2Sel);
 					//sets run stop to stop
 					
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm25IsEnabled.ToString()].ForceInput("false");
