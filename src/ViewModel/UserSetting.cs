@@ -893,7 +893,7 @@ namespace HRR.ViewModel
 					switch (Input)
 					{
 						case "A_SEL":
-							SetInputBit(8,1,(int) setting);
+							SetInputBit((int) SettingConstants.DOContent.Alarm,1,(int) setting);
 							// These nested Input sets run while blockValidation is true, so they
 							// only update what is shown. The register value comes from the
 							// arithmetic that follows.
@@ -904,7 +904,7 @@ namespace HRR.ViewModel
 							WriteSettings[(int)setting] = (Convert.ToInt16(WriteSettings[(int)setting],16)+1).ToString("X4");
 							break;
 						case "M_SEL":
-							SetInputBit(9,1,(int) setting);
+							SetInputBit((int) SettingConstants.DOContent.Maintenance,1,(int) setting);
 							UserSettingsDictionary["DO"+DONumber+"AlarmIsEnabled"].Input = "false";
 							UserSettingsDictionary["DO"+DONumber+"MaintenanceIsEnabled"].Input = "true";
 							UserSettingsDictionary["DO"+DONumber+"Alarm"].Input = "";
@@ -1258,7 +1258,7 @@ namespace HRR.ViewModel
 			{
 				case SettingConstants.Setting.DO1Sel:
 					// Bit 8 is tested before bit 9, so a register with both set decodes as A_SEL.
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 8))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()]
 							.Output = "false";
@@ -1278,7 +1278,7 @@ namespace HRR.ViewModel
 						return "A_SEL";
 					}
 
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 9))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Maintenance))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()]
 							.Output = "true";
@@ -1310,7 +1310,7 @@ namespace HRR.ViewModel
 					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
 
 				case SettingConstants.Setting.DO2Sel:
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 8))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2MaintenanceIsEnabled.ToString()]
 							.Output = "false";
@@ -1331,7 +1331,7 @@ namespace HRR.ViewModel
 						return "A_SEL";
 					}
 
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 9))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Maintenance))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2MaintenanceIsEnabled.ToString()]
 							.Output = "true";
@@ -1361,7 +1361,7 @@ namespace HRR.ViewModel
 					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
 
 				case SettingConstants.Setting.DO3Sel:
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 8))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3MaintenanceIsEnabled.ToString()]
 							.Output = "false";
@@ -1382,7 +1382,7 @@ namespace HRR.ViewModel
 						return "A_SEL";
 					}
 
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 9))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Maintenance))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3MaintenanceIsEnabled.ToString()]
 							.Output = "true";
