@@ -1270,11 +1270,11 @@ namespace HRR.ViewModel
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Alarm.ToString()]
-							.ForceInput("AL." +Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2"));
+							.ForceInput("AL." +Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1AlarmIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Alarm.ToString()].Output = "AL." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "A_SEL";
 					}
 
@@ -1289,12 +1289,12 @@ namespace HRR.ViewModel
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Maintenance.ToString()].ForceInput(
-							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1AlarmIsEnabled.ToString()]
 							.ForceInput("false");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Maintenance.ToString()].Output = "MT." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "M_SEL";
 					}
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()].Output = "false";
@@ -1307,7 +1307,7 @@ namespace HRR.ViewModel
 
 					// When neither selection bit is set, the number from the register is shown as
 					// its DOFunctions name.
-					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
+					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)).ToString();
 
 				case SettingConstants.Setting.DO2Sel:
 					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
@@ -1322,12 +1322,12 @@ namespace HRR.ViewModel
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Alarm.ToString()]
-							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2AlarmIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Alarm.ToString()].Output = "AL." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "A_SEL";
 					}
 
@@ -1341,13 +1341,13 @@ namespace HRR.ViewModel
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2MaintenanceIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Maintenance.ToString()].ForceInput(
-							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2AlarmIsEnabled.ToString()]
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Maintenance.ToString()].Output = "MT." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "M_SEL";
 					}
 
@@ -1358,7 +1358,7 @@ namespace HRR.ViewModel
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Maintenance.ToString()].ForceInput("");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2AlarmIsEnabled.ToString()].ForceInput("false");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Alarm.ToString()].Output = "";
-					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
+					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)).ToString();
 
 				case SettingConstants.Setting.DO3Sel:
 					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
@@ -1373,12 +1373,12 @@ namespace HRR.ViewModel
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Alarm.ToString()]
-							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3AlarmIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Alarm.ToString()].Output = "AL." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "A_SEL";
 					}
 
@@ -1392,12 +1392,12 @@ namespace HRR.ViewModel
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3MaintenanceIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Maintenance.ToString()].ForceInput(
-							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3AlarmIsEnabled.ToString()]
 							.ForceInput("false");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Maintenance.ToString()].Output = "MT." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "M_SEL";
 					}
 
@@ -1409,7 +1409,7 @@ namespace HRR.ViewModel
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Maintenance.ToString()].ForceInput("");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3AlarmIsEnabled.ToString()].ForceInput("false");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Alarm.ToString()].Output = "";
-					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
+					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)).ToString();
 			}
 			// Only DO1Sel to DO3Sel are decoded; any other setting gets an empty string.
 			return "";
