@@ -472,13 +472,13 @@ namespace HRR.ViewModel
 				{UserSettingConstants.UserSettingType.AlarmState13, 0},
 				{UserSettingConstants.UserSettingType.AlarmState14, 1},
 				{UserSettingConstants.UserSettingType.AlarmState15, 2},
-				{UserSettingConstants.UserSettingType.DI1Type, 8},
-				{UserSettingConstants.UserSettingType.DI2Type, 8},
-				{UserSettingConstants.UserSettingType.DI1Operation, 9},
-				{UserSettingConstants.UserSettingType.DI2Operation, 9},
-				{UserSettingConstants.UserSettingType.DO1Operation, 12},
-				{UserSettingConstants.UserSettingType.DO2Operation, 12},
-				{UserSettingConstants.UserSettingType.DO3Operation, 12},
+				{UserSettingConstants.UserSettingType.DI1Type, (int) SettingConstants.DI1Sel.Type},
+				{UserSettingConstants.UserSettingType.DI2Type, (int) SettingConstants.DI2Sel.Type},
+				{UserSettingConstants.UserSettingType.DI1Operation, (int) SettingConstants.DI1Sel.Operation},
+				{UserSettingConstants.UserSettingType.DI2Operation, (int) SettingConstants.DI2Sel.Operation},
+				{UserSettingConstants.UserSettingType.DO1Operation, (int) SettingConstants.DOContent.Operation},
+				{UserSettingConstants.UserSettingType.DO2Operation, (int) SettingConstants.DOContent.Operation},
+				{UserSettingConstants.UserSettingType.DO3Operation, (int) SettingConstants.DOContent.Operation},
 			};
 
 		/// <summary>
