@@ -958,7 +958,7 @@ namespace HRR.ViewModel
 				// this point.
 				if(input == DI1Sel.RUN.ToString())
 				{
-					SetInputBit(1, 1, (int) Setting.DI1Sel);
+					SetInputBit((int) SettingConstants.DI1Sel.RUN, 1, (int) Setting.DI1Sel);
 					
 					UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input = SettingConstants.DI2Sel.STOP.ToString();
 				
@@ -982,7 +982,7 @@ namespace HRR.ViewModel
 				}
 				else if(input == "RN_ST")
 				{
-					SetInputBit(0, 1, (int) Setting.DI1Sel);
+					SetInputBit((int) SettingConstants.DI1Sel.RN_ST, 1, (int) Setting.DI1Sel);
 					
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm25IsEnabled.ToString()].ForceInput("false");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.AlarmBehaviour25.ToString()].Input = "OFF";
@@ -997,7 +997,7 @@ namespace HRR.ViewModel
 					//sets alarm 25 to off
 					SetAlarmBehaviour(25, "OFF");
 
-					SetInputBit(4, 1, (int) Setting.DI1Sel);
+					SetInputBit((int) SettingConstants.DI1Sel.SW, 1, (int) Setting.DI1Sel);
 				}
 				else
 				{
@@ -1027,7 +1027,7 @@ namespace HRR.ViewModel
 				
 				if(input == SettingConstants.DI2Sel.STOP.ToString())
 				{
-					SetInputBit(2, 1, (int) Setting.DI2Sel);
+					SetInputBit((int) SettingConstants.DI2Sel.STOP, 1, (int) Setting.DI2Sel);
 					//sets DI 1 to RUN
 					
 					UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input = SettingConstants.DI1Sel.RUN.ToString();
@@ -1051,7 +1051,7 @@ namespace HRR.ViewModel
 				{
 					if(input == "SW")
 					{
-						SetInputBit(5, 1, (int) Setting.DI2Sel);
+						SetInputBit((int) SettingConstants.DI2Sel.SW, 1, (int) Setting.DI2Sel);
 						
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm26IsEnabled.ToString()].ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.AlarmBehaviour26.ToString()].Input = "OFF";
@@ -1173,7 +1173,7 @@ namespace HRR.ViewModel
 			bool[] diFunctionState = Helpers.ParseRegisterState(Convert.ToInt16(registerValue, 16));
 			if (type == SettingConstants.Setting.DI1Sel)
 			{
-				if (!diFunctionState[4])
+				if (!diFunctionState[(int) SettingConstants.DI1Sel.SW])
 				{
 					if (UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input != SettingConstants.DI1Sel.SW.ToString())
 					{
@@ -1182,17 +1182,17 @@ namespace HRR.ViewModel
 				}
 				// The precedence is RN_ST, then RUN, then SW. A register with several of these
 				// bits set shows the first one.
-				if (diFunctionState[0])
+				if (diFunctionState[(int) SettingConstants.DI1Sel.RN_ST])
 				{
 					return SettingConstants.DI1Sel.RN_ST.ToString();
 				}
 
-				else if (diFunctionState[1])
+				else if (diFunctionState[(int) SettingConstants.DI1Sel.RUN])
 				{
 					return SettingConstants.DI1Sel.RUN.ToString();
 				}
 
-				else if (diFunctionState[4])
+				else if (diFunctionState[(int) SettingConstants.DI1Sel.SW])
 				{
 					// Once the user has typed OFF, a device value with the SW bit set is still
 					// shown as OFF.
@@ -1219,12 +1219,12 @@ namespace HRR.ViewModel
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm26IsEnabled.ToString()].ForceInput("false");
 				}
 			}
-			if (diFunctionState[2])
+			if (diFunctionState[(int) SettingConstants.DI2Sel.STOP])
 			{
 				return SettingConstants.DI2Sel.STOP.ToString();
 			}
 
-			if (diFunctionState[5])
+			if (diFunctionState[(int) SettingConstants.DI2Sel.SW])
 			{
 				if (UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input != "OFF")
 				{
