@@ -1052,7 +1052,6 @@ namespace HRR.ViewModel
                     LegendItem legendItem = result.Object as LegendItem;
                     if (legendItem != null)
                     {
-                        legendItem = (LegendItem)result.Object;
                         Series series = chart.Series[legendItem.SeriesName];
 
                         visibleData[legendItem.SeriesName] = !visibleData[legendItem.SeriesName];
@@ -1118,7 +1117,7 @@ namespace HRR.ViewModel
                                 chart.ChartAreas[0].AxisX.StripLines.RemoveAt(1);
                             }
 
-                            StripLine startingStripLine = new StripLine()
+                            StripLine stampStripLine = new StripLine()
                             {
                                 Interval = 0,
                                 IntervalOffset = firstSeries.Points[closest].XValue,
@@ -1129,7 +1128,7 @@ namespace HRR.ViewModel
                             };
 
                             chart.Annotations.Add(dataPointAnnotation);
-                            chart.ChartAreas[0].AxisX.StripLines.Add(startingStripLine);
+                            chart.ChartAreas[0].AxisX.StripLines.Add(stampStripLine);
 
                             chart.Update();
                             chart.UpdateAnnotations();
@@ -1309,7 +1308,7 @@ namespace HRR.ViewModel
 
                 // Convert.ToInt16 throws OverflowException outside ±327.67, so the validated
                 // limits must stay within that range.
-                UserSetting.WriteSettings[0] = Convert.ToInt16(Convert.ToDouble(temperature, CultureInfo.InvariantCulture) * 100).ToString("X4");
+                UserSetting.WriteSettings[(int)SettingConstants.Setting.TempSp] = Convert.ToInt16(temperature * 100).ToString("X4");
 
                 //floor temperature to 0.1
                 SetTemperatureInput = (Math.Floor(temperature * 10) / 10).ToString("F1", CultureInfo.InvariantCulture);

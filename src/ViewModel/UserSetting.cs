@@ -472,13 +472,13 @@ namespace HRR.ViewModel
 				{UserSettingConstants.UserSettingType.AlarmState13, 0},
 				{UserSettingConstants.UserSettingType.AlarmState14, 1},
 				{UserSettingConstants.UserSettingType.AlarmState15, 2},
-				{UserSettingConstants.UserSettingType.DI1Type, 8},
-				{UserSettingConstants.UserSettingType.DI2Type, 8},
-				{UserSettingConstants.UserSettingType.DI1Operation, 9},
-				{UserSettingConstants.UserSettingType.DI2Operation, 9},
-				{UserSettingConstants.UserSettingType.DO1Operation, 12},
-				{UserSettingConstants.UserSettingType.DO2Operation, 12},
-				{UserSettingConstants.UserSettingType.DO3Operation, 12},
+				{UserSettingConstants.UserSettingType.DI1Type, (int) SettingConstants.DI1Sel.Type},
+				{UserSettingConstants.UserSettingType.DI2Type, (int) SettingConstants.DI2Sel.Type},
+				{UserSettingConstants.UserSettingType.DI1Operation, (int) SettingConstants.DI1Sel.Operation},
+				{UserSettingConstants.UserSettingType.DI2Operation, (int) SettingConstants.DI2Sel.Operation},
+				{UserSettingConstants.UserSettingType.DO1Operation, (int) SettingConstants.DOContent.Operation},
+				{UserSettingConstants.UserSettingType.DO2Operation, (int) SettingConstants.DOContent.Operation},
+				{UserSettingConstants.UserSettingType.DO3Operation, (int) SettingConstants.DOContent.Operation},
 			};
 
 		/// <summary>
@@ -523,14 +523,14 @@ namespace HRR.ViewModel
 		{
 			UserSettingConstants.UserSettingType type = (UserSettingConstants.UserSettingType) Enum.Parse(typeof(UserSettingConstants.UserSettingType), name);
 			
-			SettingConstants.Setting userSettingType;
+			SettingConstants.Setting setting;
 			if(UserSettingConstants.SettingsMap.ContainsKey(type))
-				userSettingType = UserSettingConstants.SettingsMap[type];
+				setting = UserSettingConstants.SettingsMap[type];
 			else
 			{
-				userSettingType = SettingConstants.Setting.TempSp;
+				setting = SettingConstants.Setting.TempSp;
 			}
-			string processedInput = ReadSettings[(int) userSettingType];
+			string processedInput = ReadSettings[(int) setting];
 		
 			switch (ParsingOutputMap[type])
 			{
@@ -539,18 +539,18 @@ namespace HRR.ViewModel
 					// example, "00FA" is 250, which gives "25.0" with divisor 10, and "FFF6" is
 					// -10, which gives "-1.0". Divisor 100 is still shown with one decimal, so
 					// 1234 shows as "12.3". An unknown divisor shows the raw hex.
-					switch (HrrConstants.ConversionDivisors[(int) userSettingType])
+					switch (HrrConstants.ConversionDivisors[(int) setting])
 					{
 						case 1:
 							return Convert.ToInt16(processedInput, 16).ToString();
 						case 10:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 100:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 1000:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N2", CultureInfo.InvariantCulture);
 						default:
 							return processedInput;
@@ -568,16 +568,16 @@ namespace HRR.ViewModel
 					
 				case ParsingMethod.Bits:
 					// Bits 4 and 5 are taken from the register and shown as their DiType name.
-					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(ReadSettings[(int) userSettingType], 16))).ToString();
+					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(ReadSettings[(int) setting], 16))).ToString();
 
 				case ParsingMethod.GetAlarm:
 					return GetAlarmBehaviour(Convert.ToInt16(Name.Remove(0, 14)));
 
 				case ParsingMethod.GetDi:
-					return GetDIState(userSettingType, processedInput);
+					return GetDIState(setting, processedInput);
 
 				case ParsingMethod.GetDo:
-					return GetDoState(userSettingType);
+					return GetDoState(setting);
 
 				default:
 					return "";
@@ -594,30 +594,30 @@ namespace HRR.ViewModel
 		{
 			UserSettingConstants.UserSettingType type = (UserSettingConstants.UserSettingType) Enum.Parse(typeof(UserSettingConstants.UserSettingType), Name);
 			
-			SettingConstants.Setting userSettingType;
+			SettingConstants.Setting setting;
 			if(UserSettingConstants.SettingsMap.ContainsKey(type))
-				userSettingType = UserSettingConstants.SettingsMap[type];
+				setting = UserSettingConstants.SettingsMap[type];
 			else
 			{
-				userSettingType = SettingConstants.Setting.TempSp;
+				setting = SettingConstants.Setting.TempSp;
 			}
-			string processedInput = FileInput[(int) userSettingType];
+			string processedInput = FileInput[(int) setting];
 		
 			switch (ParsingFileInputMap[type])
 			{
 				case ParsingMethod.None:
-					switch (HrrConstants.ConversionDivisors[(int) userSettingType])
+					switch (HrrConstants.ConversionDivisors[(int) setting])
 					{
 						case 1:
 							return Convert.ToInt16(processedInput, 16).ToString();
 						case 10:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 100:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N1", CultureInfo.InvariantCulture);
 						case 1000:
-							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) userSettingType]))
+							return (Convert.ToDouble(Convert.ToInt16(processedInput, 16)) / (HrrConstants.ConversionDivisors[(int) setting]))
 								.ToString("N2", CultureInfo.InvariantCulture);
 						default:
 							return processedInput;
@@ -630,16 +630,16 @@ namespace HRR.ViewModel
 					return EnumDictionary[type][Convert.ToInt16(processedInput, 16)];
 					
 				case ParsingMethod.Bits:
-					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(FileInput[(int) userSettingType], 16))).ToString();
+					return ((DiType) Helpers.ExtractBits(new int[2] {4, 5}, Convert.ToInt16(FileInput[(int) setting], 16))).ToString();
 
 				case ParsingMethod.GetAlarm:
 					return GetAlarmBehaviour(Convert.ToInt16(Name.Remove(0, 14)), FileInput);
 
 				case ParsingMethod.GetDi:
-					return GetDIState(userSettingType, processedInput);
+					return GetDIState(setting, processedInput);
 
 				case ParsingMethod.GetDo:
-					return GetDoState(userSettingType, FileInput);
+					return GetDoState(setting, FileInput);
 				
 				case ParsingMethod.Skip:
 					return "SKIP";
@@ -825,17 +825,17 @@ namespace HRR.ViewModel
 					if(HrrConstants.ConversionDivisors[(int) setting] == 1)
 						WriteSettings[(int) setting] = Convert.ToInt16(result).ToString("X4");
 					else
-						WriteSettings[(int) setting] = Convert.ToInt16(Convert.ToDouble(result, CultureInfo.InvariantCulture) * (HrrConstants.ConversionDivisors[(int) setting])).ToString("X4");
+						WriteSettings[(int) setting] = Convert.ToInt16(result * (HrrConstants.ConversionDivisors[(int) setting])).ToString("X4");
 					return ValidBrush;
 				case ParsingMethod.Bits:
 					// Bits 4 and 5 are cleared and the DiType number is added. The addition only
 					// acts as a bitwise OR while that number fits inside the cleared bits.
 					// Enum.Parse throws on text that is not a DiType name.
-					int tempInt = Convert.ToInt16(WriteSettings[(int) setting], 16);
+					int registerValue = Convert.ToInt16(WriteSettings[(int) setting], 16);
 					int[] bits = new int[2] {4, 5};
 					short newValue = Convert.ToInt16(Enum.Parse(typeof(DiType), Input));
-					tempInt = Helpers.ResetBits(bits, tempInt);
-					WriteSettings[(int) setting] = (tempInt + newValue).ToString("X4");
+					registerValue = Helpers.ResetBits(bits, registerValue);
+					WriteSettings[(int) setting] = (registerValue + newValue).ToString("X4");
 					return ValidBrush;
 				case ParsingMethod.BitState:
 					//Used mainly for boolean values (int 0 or 1)
@@ -893,7 +893,7 @@ namespace HRR.ViewModel
 					switch (Input)
 					{
 						case "A_SEL":
-							SetInputBit(8,1,(int) setting);
+							SetInputBit((int) SettingConstants.DOContent.Alarm,1,(int) setting);
 							// These nested Input sets run while blockValidation is true, so they
 							// only update what is shown. The register value comes from the
 							// arithmetic that follows.
@@ -904,7 +904,7 @@ namespace HRR.ViewModel
 							WriteSettings[(int)setting] = (Convert.ToInt16(WriteSettings[(int)setting],16)+1).ToString("X4");
 							break;
 						case "M_SEL":
-							SetInputBit(9,1,(int) setting);
+							SetInputBit((int) SettingConstants.DOContent.Maintenance,1,(int) setting);
 							UserSettingsDictionary["DO"+DONumber+"AlarmIsEnabled"].Input = "false";
 							UserSettingsDictionary["DO"+DONumber+"MaintenanceIsEnabled"].Input = "true";
 							UserSettingsDictionary["DO"+DONumber+"Alarm"].Input = "";
@@ -939,8 +939,8 @@ namespace HRR.ViewModel
 		/// <param name="value"></param>
 		private void ValidateDigitalInputs(Setting type, string value)
 		{
-			int[] bits1 = new []{0,1,2,4};
-			int[] bits2 = new []{0,1,2,5};
+			int[] di1Bits = new []{0,1,2,4};
+			int[] di2Bits = new []{0,1,2,5};
 
 			// Both registers are seeded from the read values whenever either one is still unset,
 			// because the branches below edit both of them.
@@ -953,18 +953,18 @@ namespace HRR.ViewModel
 			//If Digital Input 1 Selection
 			if (type == SettingConstants.Setting.DI1Sel)
 			{
-				WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(bits1, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
+				WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(di1Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
 				// The field input is compared here, not the property; both hold the same text at
 				// this point.
 				if(input == DI1Sel.RUN.ToString())
 				{
-					SetInputBit(1, 1, (int) Setting.DI1Sel);
+					SetInputBit((int) SettingConstants.DI1Sel.RUN, 1, (int) Setting.DI1Sel);
 					
 					UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input = SettingConstants.DI2Sel.STOP.ToString();
 				
-					WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(bits2, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
+					WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(di2Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
 					// The numeric value of DI2Sel.STOP is used as the bit position to set.
-					SetInputBit((int) Enum.Parse(typeof(SettingConstants.DI2Sel), SettingConstants.DI2Sel.STOP.ToString()), 1, (int) Setting.DI2Sel);
+					SetInputBit((int) SettingConstants.DI2Sel.STOP, 1, (int) Setting.DI2Sel);
 					//sets run stop to stop
 					
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm25IsEnabled.ToString()].ForceInput("false");
@@ -982,7 +982,7 @@ namespace HRR.ViewModel
 				}
 				else if(input == "RN_ST")
 				{
-					SetInputBit(0, 1, (int) Setting.DI1Sel);
+					SetInputBit((int) SettingConstants.DI1Sel.RN_ST, 1, (int) Setting.DI1Sel);
 					
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm25IsEnabled.ToString()].ForceInput("false");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.AlarmBehaviour25.ToString()].Input = "OFF";
@@ -997,7 +997,7 @@ namespace HRR.ViewModel
 					//sets alarm 25 to off
 					SetAlarmBehaviour(25, "OFF");
 
-					SetInputBit(4, 1, (int) Setting.DI1Sel);
+					SetInputBit((int) SettingConstants.DI1Sel.SW, 1, (int) Setting.DI1Sel);
 				}
 				else
 				{
@@ -1015,7 +1015,7 @@ namespace HRR.ViewModel
 					    UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input == "")
 					{
 						UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input = "OFF";
-						WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(bits2, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
+						WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(di2Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
 					}
 				}
 
@@ -1023,16 +1023,16 @@ namespace HRR.ViewModel
 			//If Digital Input 2 Selection
 			if (type == SettingConstants.Setting.DI2Sel)
 			{
-				WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(bits2, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
+				WriteSettings[(int) Setting.DI2Sel] = Helpers.ResetBits(di2Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI2Sel], 16)).ToString("X4");
 				
 				if(input == SettingConstants.DI2Sel.STOP.ToString())
 				{
-					SetInputBit(2, 1, (int) Setting.DI2Sel);
+					SetInputBit((int) SettingConstants.DI2Sel.STOP, 1, (int) Setting.DI2Sel);
 					//sets DI 1 to RUN
 					
 					UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input = SettingConstants.DI1Sel.RUN.ToString();
 				
-					WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(bits1, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
+					WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(di1Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
 					// The DI1Sel enum value of the text just forced to RUN is used as the bit
 					// position.
 					SetInputBit((int) Enum.Parse(typeof(SettingConstants.DI1Sel), UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input), 1, (int) Setting.DI1Sel);
@@ -1051,7 +1051,7 @@ namespace HRR.ViewModel
 				{
 					if(input == "SW")
 					{
-						SetInputBit(5, 1, (int) Setting.DI2Sel);
+						SetInputBit((int) SettingConstants.DI2Sel.SW, 1, (int) Setting.DI2Sel);
 						
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm26IsEnabled.ToString()].ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.AlarmBehaviour26.ToString()].Input = "OFF";
@@ -1074,7 +1074,7 @@ namespace HRR.ViewModel
 						    UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input == "")
 						{
 							UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input = "OFF";
-							WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(bits1, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
+							WriteSettings[(int) Setting.DI1Sel] = Helpers.ResetBits(di1Bits, Convert.ToInt16(WriteSettings[(int) Setting.DI1Sel], 16)).ToString("X4");
 						}
 					}
 				}
@@ -1165,15 +1165,15 @@ namespace HRR.ViewModel
 			}
 		}
 
-		private string GetDIState(Setting type, string input)
+		private string GetDIState(Setting type, string registerValue)
 		{
 			// Besides decoding the value, this forces the Alarm25 and Alarm26 enable flags to
 			// match. It also depends on the current Input of the DI setting, so the result can
 			// change after the user edits it.
-			bool[] diFunctionState = Helpers.ParseRegisterState(Convert.ToInt16(input, 16));
+			bool[] diFunctionState = Helpers.ParseRegisterState(Convert.ToInt16(registerValue, 16));
 			if (type == SettingConstants.Setting.DI1Sel)
 			{
-				if (!diFunctionState[4])
+				if (!diFunctionState[(int) SettingConstants.DI1Sel.SW])
 				{
 					if (UserSettingsDictionary[SettingConstants.Setting.DI1Sel.ToString()].Input != SettingConstants.DI1Sel.SW.ToString())
 					{
@@ -1182,17 +1182,17 @@ namespace HRR.ViewModel
 				}
 				// The precedence is RN_ST, then RUN, then SW. A register with several of these
 				// bits set shows the first one.
-				if (diFunctionState[0])
+				if (diFunctionState[(int) SettingConstants.DI1Sel.RN_ST])
 				{
 					return SettingConstants.DI1Sel.RN_ST.ToString();
 				}
 
-				else if (diFunctionState[1])
+				else if (diFunctionState[(int) SettingConstants.DI1Sel.RUN])
 				{
 					return SettingConstants.DI1Sel.RUN.ToString();
 				}
 
-				else if (diFunctionState[4])
+				else if (diFunctionState[(int) SettingConstants.DI1Sel.SW])
 				{
 					// Once the user has typed OFF, a device value with the SW bit set is still
 					// shown as OFF.
@@ -1219,12 +1219,12 @@ namespace HRR.ViewModel
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.Alarm26IsEnabled.ToString()].ForceInput("false");
 				}
 			}
-			if (diFunctionState[2])
+			if (diFunctionState[(int) SettingConstants.DI2Sel.STOP])
 			{
 				return SettingConstants.DI2Sel.STOP.ToString();
 			}
 
-			if (diFunctionState[5])
+			if (diFunctionState[(int) SettingConstants.DI2Sel.SW])
 			{
 				if (UserSettingsDictionary[SettingConstants.Setting.DI2Sel.ToString()].Input != "OFF")
 				{
@@ -1258,7 +1258,7 @@ namespace HRR.ViewModel
 			{
 				case SettingConstants.Setting.DO1Sel:
 					// Bit 8 is tested before bit 9, so a register with both set decodes as A_SEL.
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 8))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()]
 							.Output = "false";
@@ -1270,15 +1270,15 @@ namespace HRR.ViewModel
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Alarm.ToString()]
-							.ForceInput("AL." +Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2"));
+							.ForceInput("AL." +Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1AlarmIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Alarm.ToString()].Output = "AL." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "A_SEL";
 					}
 
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 9))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Maintenance))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()]
 							.Output = "true";
@@ -1289,12 +1289,12 @@ namespace HRR.ViewModel
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Maintenance.ToString()].ForceInput(
-							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1AlarmIsEnabled.ToString()]
 							.ForceInput("false");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1Maintenance.ToString()].Output = "MT." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "M_SEL";
 					}
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO1MaintenanceIsEnabled.ToString()].Output = "false";
@@ -1307,10 +1307,10 @@ namespace HRR.ViewModel
 
 					// When neither selection bit is set, the number from the register is shown as
 					// its DOFunctions name.
-					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
+					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)).ToString();
 
 				case SettingConstants.Setting.DO2Sel:
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 8))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2MaintenanceIsEnabled.ToString()]
 							.Output = "false";
@@ -1322,16 +1322,16 @@ namespace HRR.ViewModel
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Alarm.ToString()]
-							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2AlarmIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Alarm.ToString()].Output = "AL." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "A_SEL";
 					}
 
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 9))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Maintenance))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2MaintenanceIsEnabled.ToString()]
 							.Output = "true";
@@ -1341,13 +1341,13 @@ namespace HRR.ViewModel
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2MaintenanceIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Maintenance.ToString()].ForceInput(
-							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2AlarmIsEnabled.ToString()]
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Maintenance.ToString()].Output = "MT." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "M_SEL";
 					}
 
@@ -1358,10 +1358,10 @@ namespace HRR.ViewModel
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Maintenance.ToString()].ForceInput("");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2AlarmIsEnabled.ToString()].ForceInput("false");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO2Alarm.ToString()].Output = "";
-					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
+					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)).ToString();
 
 				case SettingConstants.Setting.DO3Sel:
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 8))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Alarm))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3MaintenanceIsEnabled.ToString()]
 							.Output = "false";
@@ -1373,16 +1373,16 @@ namespace HRR.ViewModel
 							.ForceInput("false");
 
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Alarm.ToString()]
-							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							.ForceInput("AL." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3AlarmIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Alarm.ToString()].Output = "AL." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "A_SEL";
 					}
 
-					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), 9))
+					if (Helpers.ExtractBitStateAsBool(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Maintenance))
 					{
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3MaintenanceIsEnabled.ToString()]
 							.Output = "true";
@@ -1392,12 +1392,12 @@ namespace HRR.ViewModel
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3MaintenanceIsEnabled.ToString()]
 							.ForceInput("true");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Maintenance.ToString()].ForceInput(
-							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)
+							"MT." + Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)
 								.ToString("D2"));
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3AlarmIsEnabled.ToString()]
 							.ForceInput("false");
 						UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Maintenance.ToString()].Output = "MT." +
-							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7).ToString("D2");
+							Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function).ToString("D2");
 						return "M_SEL";
 					}
 
@@ -1409,7 +1409,7 @@ namespace HRR.ViewModel
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Maintenance.ToString()].ForceInput("");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3AlarmIsEnabled.ToString()].ForceInput("false");
 					UserSettingsDictionary[UserSettingConstants.UserSettingType.DO3Alarm.ToString()].Output = "";
-					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), 7)).ToString();
+					return ((SettingConstants.DOFunctions) Helpers.ExtractIntegerPart(Convert.ToInt16(ProcessedInput[(int) type], 16), (int) SettingConstants.DOContent.Function)).ToString();
 			}
 			// Only DO1Sel to DO3Sel are decoded; any other setting gets an empty string.
 			return "";
