@@ -28,7 +28,7 @@ namespace HRR.ViewModel
                     // forceAutoConnect and refreshes the ports. A new connection skips the block.
                     if (chillerIsConnected && !isBooting && !Disconnecting)
                     {
-                        ChangeViewModel("About");
+                        ChangeViewModel(ViewModelDescriptor.ViewName.About);
                         // Clearing forceAutoConnect makes the next ports-fetched callback show a
                         // "ports refreshed" prompt instead of auto-connecting. OnComPortsFetched
                         // sets the flag back to true afterwards.
@@ -616,7 +616,7 @@ namespace HRR.ViewModel
                             {
                                 Disconnecting = true;
                                 Chiller.AcceptCommand(HrrConstants.Commands.Disconnect);
-                                ChangeViewModel("About");
+                                ChangeViewModel(ViewModelDescriptor.ViewName.About);
                             }
                             else
                             {
@@ -638,7 +638,7 @@ namespace HRR.ViewModel
                     {
                         Disconnecting = true;
                         Chiller.AcceptCommand(HrrConstants.Commands.Disconnect);
-                        ChangeViewModel("About");
+                        ChangeViewModel(ViewModelDescriptor.ViewName.About);
                     }
                     break;
 
