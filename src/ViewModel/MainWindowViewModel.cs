@@ -681,19 +681,19 @@ namespace HRR.ViewModel
                 settings + "\n\r"
             );
 
-            SaveFileDialog sd = new SaveFileDialog
+            SaveFileDialog dialog = new SaveFileDialog
             {
                 Filter = "csv files (*.csv)|*.csv",
                 FilterIndex = 1,
                 RestoreDirectory = true
             };
-            sd.ShowDialog();
+            dialog.ShowDialog();
 
             try
             {
                // If the dialog is cancelled, FileName is empty and the writer constructor's
                // failure ends up in the catch, which returns null.
-               return new CommunicationLogFileWriter(sd.FileName, baseLog);
+               return new CommunicationLogFileWriter(dialog.FileName, baseLog);
             }
 
             catch (Exception ex)
@@ -713,17 +713,17 @@ namespace HRR.ViewModel
         /// </summary>
         public void SaveLog()
         {
-            SaveFileDialog settings = new SaveFileDialog
+            SaveFileDialog dialog = new SaveFileDialog
             {
                 Filter = "csv files (*.csv)|*.csv",
                 FilterIndex = 1,
                 RestoreDirectory = true
             };
-            settings.ShowDialog();
+            dialog.ShowDialog();
 
             try
             {
-                LogFileWriter.SaveFile(settings.FileName);
+                LogFileWriter.SaveFile(dialog.FileName);
             }
 
             catch (Exception ex)
