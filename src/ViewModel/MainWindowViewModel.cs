@@ -612,7 +612,7 @@ namespace HRR.ViewModel
                         // against the port of the last successful connection.
                         if (Chiller.Broker != null)
                         {
-                            if (ActiveComPort != port)
+                            if (ActiveComPort != lastConnectedPort)
                             {
                                 Disconnecting = true;
                                 Chiller.AcceptCommand(HrrConstants.Commands.Disconnect);
@@ -828,7 +828,7 @@ namespace HRR.ViewModel
         /// This is the port of the last successful connection, compared against ActiveComPort when
         /// a manual connection is confirmed.
         /// </summary>
-        private string port;
+        private string lastConnectedPort;
 
         private string confirmedUserInformation = "";
         private string activeComPort;
@@ -1064,7 +1064,7 @@ namespace HRR.ViewModel
                 // Both fields are set after StartCommunication, so they reflect the port actually
                 // opened.
                 ActiveComPort = e.HrrCommunication.SerialPort.PortName;
-                port = ActiveComPort;
+                lastConnectedPort = ActiveComPort;
 
                 // This static flag tells the graph view that its history belongs to a new chiller.
                 GraphViewModel.newChiller = true;
