@@ -339,7 +339,7 @@ namespace HRR.ViewModel
                 productNumber = Shell.Chiller.Type.ProductNumber;
 
                 int chillerCapacity = Shell.Chiller.Type.ChillerCapacity;
-                string chillerType = Shell.Chiller.Type.CoolingType.ToString();
+                string coolingType = Shell.Chiller.Type.CoolingType.ToString();
                 string powerSupply = Shell.Chiller.Type.PowerSupply;
                 string pumpType = ExtractPumpType(productNumber);
 
@@ -354,7 +354,7 @@ namespace HRR.ViewModel
 
                 // The facility-water image is only set for cooling type "W"; for other types it
                 // keeps whatever was loaded before.
-                if (chillerType == "W")
+                if (coolingType == "W")
                 {
                     LoadFacilityWater(chillerCapacity);
                 }
