@@ -28,7 +28,7 @@ namespace HRR.ViewModel
                     // forceAutoConnect and refreshes the ports. A new connection skips the block.
                     if (chillerIsConnected && !isBooting && !Disconnecting)
                     {
-                        ChangeViewModel("About");
+                        ChangeViewModel(ViewModelDescriptor.ViewName.About);
                         // Clearing forceAutoConnect makes the next ports-fetched callback show a
                         // "ports refreshed" prompt instead of auto-connecting. OnComPortsFetched
                         // sets the flag back to true afterwards.
@@ -612,11 +612,11 @@ namespace HRR.ViewModel
                         // against the port of the last successful connection.
                         if (Chiller.Broker != null)
                         {
-                            if (ActiveComPort != port)
+                            if (ActiveComPort != lastConnectedPort)
                             {
                                 Disconnecting = true;
                                 Chiller.AcceptCommand(HrrConstants.Commands.Disconnect);
-                                ChangeViewModel("About");
+                                ChangeViewModel(ViewModelDescriptor.ViewName.About);
                             }
                             else
                             {
@@ -638,7 +638,7 @@ namespace HRR.ViewModel
                     {
                         Disconnecting = true;
                         Chiller.AcceptCommand(HrrConstants.Commands.Disconnect);
-                        ChangeViewModel("About");
+                        ChangeViewModel(ViewModelDescriptor.ViewName.About);
                     }
                     break;
 
@@ -681,19 +681,19 @@ namespace HRR.ViewModel
                 settings + "\n\r"
             );
 
-            SaveFileDialog sd = new SaveFileDialog
+            SaveFileDialog dialog = new SaveFileDialog
             {
                 Filter = "csv files (*.csv)|*.csv",
                 FilterIndex = 1,
                 RestoreDirectory = true
             };
-            sd.ShowDialog();
+            dialog.ShowDialog();
 
             try
             {
                // If the dialog is cancelled, FileName is empty and the writer constructor's
                // failure ends up in the catch, which returns null.
-               return new CommunicationLogFileWriter(sd.FileName, baseLog);
+               return new CommunicationLogFileWriter(dialog.FileName, baseLog);
             }
 
             catch (Exception ex)
@@ -713,17 +713,17 @@ namespace HRR.ViewModel
         /// </summary>
         public void SaveLog()
         {
-            SaveFileDialog settings = new SaveFileDialog
+            SaveFileDialog dialog = new SaveFileDialog
             {
                 Filter = "csv files (*.csv)|*.csv",
                 FilterIndex = 1,
                 RestoreDirectory = true
             };
-            settings.ShowDialog();
+            dialog.ShowDialog();
 
             try
             {
-                LogFileWriter.SaveFile(settings.FileName);
+                LogFileWriter.SaveFile(dialog.FileName);
             }
 
             catch (Exception ex)
@@ -828,7 +828,7 @@ namespace HRR.ViewModel
         /// This is the port of the last successful connection, compared against ActiveComPort when
         /// a manual connection is confirmed.
         /// </summary>
-        private string port;
+        private string lastConnectedPort;
 
         private string confirmedUserInformation = "";
         private string activeComPort;
@@ -1064,7 +1064,7 @@ namespace HRR.ViewModel
                 // Both fields are set after StartCommunication, so they reflect the port actually
                 // opened.
                 ActiveComPort = e.HrrCommunication.SerialPort.PortName;
-                port = ActiveComPort;
+                lastConnectedPort = ActiveComPort;
 
                 // This static flag tells the graph view that its history belongs to a new chiller.
                 GraphViewModel.newChiller = true;
