@@ -162,9 +162,9 @@ namespace HRR.ViewModel
 
         private ICommand loadSelectionCommand;
 
-        private WindowsFormsHost windowsFormsHost;
+        private WindowsFormsHost liveWindowsFormsHost;
 
-        private WindowsFormsHost windowsFormsHost2;
+        private WindowsFormsHost staticWindowsFormsHost;
 
         private LogFileReader logFileReader;
 
@@ -195,8 +195,8 @@ namespace HRR.ViewModel
             SetTemperatureInput = shell.Chiller.Settings.SetTemperature;
 
             // Initialize containers
-            WindowsFormsHost = new WindowsFormsHost();
-            WindowsFormsHost2 = new WindowsFormsHost();
+            LiveWindowsFormsHost = new WindowsFormsHost();
+            StaticWindowsFormsHost = new WindowsFormsHost();
 
             // Starts the throttle clock that NewGraphLoadRequired measures against.
             SelectiveGraphLoading = new Stopwatch();
@@ -206,7 +206,7 @@ namespace HRR.ViewModel
             graphForm = new GraphForm();
 
             // Map forms to containers
-            WindowsFormsHost.Child = graphForm;
+            LiveWindowsFormsHost.Child = graphForm;
 
             // Init Charts
             InitializeCharts();
@@ -238,8 +238,8 @@ namespace HRR.ViewModel
             chart.Dispose();
             graphForm.Dispose();
 
-            WindowsFormsHost.Dispose();
-            WindowsFormsHost2.Dispose();
+            LiveWindowsFormsHost.Dispose();
+            StaticWindowsFormsHost.Dispose();
 
             logFileReader.DataFetched -= OnDataFetched;
         }
@@ -319,7 +319,7 @@ namespace HRR.ViewModel
             {
                 if (selectedTab == Static && value == Live)
                 {
-                    WindowsFormsHost.Child = graphForm;
+                    LiveWindowsFormsHost.Child = graphForm;
                     SetTimeWindow();
 
                     // Same 4096 s threshold as in PaintCharts: long live windows are served from
@@ -351,7 +351,7 @@ namespace HRR.ViewModel
                     EndTime = 100;
                     StartTime = 0;
                     
-                    WindowsFormsHost2.Child = graphForm;
+                    StaticWindowsFormsHost.Child = graphForm;
                     LoadEverything();
 
                     StartTimeDateTime = GetDateTimeFromPercentage(startTime);
@@ -612,28 +612,28 @@ namespace HRR.ViewModel
             set { validateInputCommand = value; }
         }
 
-        public WindowsFormsHost WindowsFormsHost
+        public WindowsFormsHost LiveWindowsFormsHost
         {
-            get { return windowsFormsHost; }
+            get { return liveWindowsFormsHost; }
             set
             {
-                if (windowsFormsHost != value)
+                if (liveWindowsFormsHost != value)
                 {
-                    windowsFormsHost = value;
-                    OnPropertyChanged(nameof(WindowsFormsHost));
+                    liveWindowsFormsHost = value;
+                    OnPropertyChanged(nameof(LiveWindowsFormsHost));
                 }
             }
         }
 
-        public WindowsFormsHost WindowsFormsHost2
+        public WindowsFormsHost StaticWindowsFormsHost
         {
-            get { return windowsFormsHost2; }
+            get { return staticWindowsFormsHost; }
             set
             {
-                if (windowsFormsHost2 != value)
+                if (staticWindowsFormsHost != value)
                 {
-                    windowsFormsHost2 = value;
-                    OnPropertyChanged(nameof(WindowsFormsHost2));
+                    staticWindowsFormsHost = value;
+                    OnPropertyChanged(nameof(StaticWindowsFormsHost));
                 }
             }
         }
