@@ -324,7 +324,7 @@ namespace HRR.ViewModel
 
                     // Same 4096 s threshold as in PaintCharts: long live windows are served from
                     // the log file rather than the live table.
-                    if (TimeWindow > 4096 && currentTime > 4096)
+                    if (TimeWindow > ProcessData.MaximumDataPoints && currentTime > ProcessData.MaximumDataPoints)
                     {
                         paintingLiveData = false;
 
@@ -1201,7 +1201,7 @@ namespace HRR.ViewModel
                 // instead of the in-memory live table. The chart is then refilled asynchronously
                 // through OnDataFetched, and paintingLiveData stays false until the window shrinks
                 // again.
-                if (TimeWindow > 4096 && currentTime > 4096)
+                if (TimeWindow > ProcessData.MaximumDataPoints && currentTime > ProcessData.MaximumDataPoints)
                 {
                 paintingLiveData = false;
 
