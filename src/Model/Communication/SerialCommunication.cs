@@ -90,7 +90,7 @@ namespace HRR.Model.Communication
 
                 // Character 12 is taken as a single digit giving the number of registers read.
                 // Example: a digit 2 gives 9 + 2*4 = 17 characters expected.
-                uint expectedReadResponseLength = 9 + Convert.ToUInt32(request.Substring(12, 1)) * 4; // 9 is the length of writeSingle, 7 + 2*(number of registers written)
+                uint expectedReadResponseLength = 9 + Convert.ToUInt32(request.Substring(12, 1)) * 4; // 9 characters for the frame and the byte count, 4 for each register read
                 if (checkedResponse.Length == expectedReadResponseLength)
                     break;
                 // An error reply keeps its own text; a data reply of the wrong length is replaced.
